@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace Amazifier
+{
+    public partial class LogoCtrl : UserControl
+    {
+        public LogoCtrl()
+        {
+            InitializeComponent();
+        }
+    }
+}

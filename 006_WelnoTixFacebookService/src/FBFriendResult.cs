@@ -1,0 +1,10 @@
+namespace WelnoTix.FacebookService
+{
+    /// <summary>
+    /// Deserialization target for the friends listing.
+    /// </summary>
+    public class FBFriendResult
+    {
+        public FBUser[] data { get; set; }
+    }
+}
