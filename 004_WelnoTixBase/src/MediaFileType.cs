@@ -1,0 +1,38 @@
+using System.IO;
+
+namespace WelnoTix.Base
+{
+    /// <summary>
+    /// A media file type, chosen by file extension, with the metadata query paths that apply to it.
+    /// A file of no known type gets a type with an empty extension list, whose paths are all null.
+    /// </summary>
+    public class MediaFileType
+    {
+        public readonly string Name;
+        public readonly string Extensions;
+        public readonly MetadataPaths MetadataPaths;
+
+        private MediaFileType(string name, string extensions)
+        {
+            this.Name = name;
+            this.Extensions = extensions;
+            this.MetadataPaths = new MetadataPaths(this);
+        }
+
+        public static MediaFileType GetMediaFileTypeForFile(string filePath)
+        {
+            string ext = Path.GetExtension(filePath).ToLowerInvariant();
+            switch (ext)
+            {
+                case Defs.FILE_EXT_JPEG:
+                    return new MediaFileType(Defs.MEDIA_FILE_TYPE_NAME_JPEG, Defs.FILE_EXT_JPEG);
+                case Defs.FILE_EXT_PNG:
+                    return new MediaFileType(Defs.MEDIA_FILE_TYPE_NAME_PNG, Defs.FILE_EXT_PNG);
+                case Defs.FILE_EXT_TIFF:
+                    return new MediaFileType(Defs.MEDIA_FILE_TYPE_NAME_TIF, Defs.FILE_EXT_TIFF);
+                default:
+                    return new MediaFileType(null, "");
+            }
+        }
+    }
+}
