@@ -64,6 +64,27 @@ namespace WelnoTix.Printing
         }
 
         /// <summary>
+        /// A hovered group is previewed; with bSelected the display goes back to the group
+        /// selected in ListPrintGroups, or is cleared when none is.
+        /// </summary>
+        private void SetGroupDisplayDatacontext(PixAssetGroup pag, bool bSelected)
+        {
+            if (pag == null)
+                return;
+            PrintGroupDisplay.DataContext = bSelected ? ListPrintGroups.SelectedItem as PrintTemplateGroup : pag as PrintTemplateGroup;
+        }
+
+        private void ListPrintGroups_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            PrintGroupDisplay.DataContext = ListPrintGroups.SelectedItem as PrintTemplateGroup;
+        }
+
+        private void ListPrintGroups_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
+        {
+            PrintGroupDisplay.DataContext = ListPrintGroups.SelectedItem as PrintTemplateGroup;
+        }
+
+        /// <summary>
         /// Setting the exit flag lets the polling callback end the nested frame that Show is
         /// waiting on. Dropping the document releases the preview pages.
         /// </summary>
@@ -98,6 +119,7 @@ namespace WelnoTix.Printing
                 throw new ArgumentNullException("host cannot be null");
             }
             m_Host = host;
+            ListPrintGroups.ItemsSource = Assets.PrintTemplates;
             SetAvailablePrinters();
             // The try/catch covers the case where no print queues were found.
             try { cmbPrinter.SelectedIndex = 0; }
