@@ -1,7 +1,6 @@
 using System;
 using WelnoTix.Imaging;
 using System.Threading;
-using WelnoTix.Base.Imaging;
 using WelnoTix.Base;
 
 namespace WelnoTix.PhotoEffects

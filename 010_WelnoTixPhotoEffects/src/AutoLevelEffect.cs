@@ -37,7 +37,7 @@ namespace WelnoTix.PhotoEffects
 				HistogramRgb histogramRgb = new HistogramRgb();
 				histogramRgb.UpdateHistogram(srcPtr, m_Original.PixelWidth, m_Original.PixelHeight);
 
-				UnaryPixelOps.Level autoLevel = histogramRgb.MakeLevelsAuto();
+				Level autoLevel = histogramRgb.MakeLevelsAuto();
 
 				// Reads the copied original and writes dest for width*height pixels of the
 				// original, so dest has to hold at least that many.

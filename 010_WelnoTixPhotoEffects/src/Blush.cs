@@ -71,12 +71,12 @@ namespace WelnoTix.PhotoEffects
         {
             // Init overwrites any brush set before it, and the brush needs two stops for Render.
             m_Brush = new LinearGradientBrush(ColorBgra.ParseColor("#FFFECBCA"), ColorBgra.ParseColor("#FFF0B9C0"), 90);
-            InitShader<ColorToneEffect>(original);
+            InitShader<Shaders.ColorToneEffect>(original);
         }
 
         public override void Render(PixBitmap dest)
         {
-            var eff = m_Effect as ColorToneEffect;
+            var eff = m_Effect as Shaders.ColorToneEffect;
             eff.LightColor = m_Brush.GradientStops[0].Color;
             eff.DarkColor = m_Brush.GradientStops[1].Color;
             // Desaturation 0 and Toned 0.1 are fixed, so the strength setting does not change the

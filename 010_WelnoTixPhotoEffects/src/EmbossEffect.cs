@@ -3,7 +3,6 @@ using System.Windows.Media.Effects;
 
 using WelnoTix.Imaging;
 using WelnoTix.Shaders;
-using WelnoTix.Filters;
 
 namespace WelnoTix.PhotoEffects
 {
@@ -34,7 +33,7 @@ namespace WelnoTix.PhotoEffects
         #endregion
 
         #region "Properties"
-        [EffectParameter(0, 1.0D, 20.0D, 7.0D, EffectParameterDisplayOpts.None, "Emboss Depth")]
+        [EffectParameter(0, 1.0D, 20.0D, 7.0D, EffectParameterDisplayOpts.None, "Emboss Depth", null)]
         public double Amount
         {
             get
@@ -63,7 +62,7 @@ namespace WelnoTix.PhotoEffects
             EmbossedEffect effect = m_Effect as EmbossedEffect;
             // The offset is expressed in texture coordinates: two pixels divided by image width,
             // so a 1000-pixel image gives 0.002.
-            effect.Width = 2 / m_Original.Width;
+            effect.Width = 2.0 / m_Original.Width;
             effect.Amount = d_Amount;
             RenderWithShader(dest);
 

@@ -77,12 +77,12 @@ namespace WelnoTix.PhotoEffects
         {
             // Init replaces any brush set earlier with the default two-stop gradient.
             m_Brush = new LinearGradientBrush(ColorBgra.ParseColor("#FFFFFFFF"), ColorBgra.ParseColor("#FF2A546A"), 90);
-            InitShader<ColorToneEffect>(original);
+            InitShader<Shaders.ColorToneEffect>(original);
         }
 
         public override void Render(PixBitmap dest)
         {
-            var eff = m_Effect as ColorToneEffect;
+            var eff = m_Effect as Shaders.ColorToneEffect;
             // A brush set from outside needs at least two gradient stops, or these reads throw.
             eff.LightColor = m_Brush.GradientStops[0].Color;
             eff.DarkColor = m_Brush.GradientStops[1].Color;

@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using WelnoTix.Base;
 using WelnoTix.Imaging;
-using WelnoTix.Imaging.UnaryPixelOps;
-using WelnoTix.Imaging.PointSamplingMethods;
 
 namespace WelnoTix.PhotoEffects
 {

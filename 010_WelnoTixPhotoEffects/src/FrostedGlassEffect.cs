@@ -1,6 +1,5 @@
 using System;
 using WelnoTix.Imaging;
-using WelnoTix.Base.Imaging;
 using System.Windows;
 using System.Windows.Media.Effects;
 using System.Windows.Media;

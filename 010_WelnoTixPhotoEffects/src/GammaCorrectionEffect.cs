@@ -79,13 +79,13 @@ namespace WelnoTix.PhotoEffects
 
         public override void Init(PixBitmap original, PixBitmap previewDest)
         {
-            InitShader<ToneMappingEffect>(original);
+            InitShader<Shaders.ToneMappingEffect>(original);
         }
 
         public override void Render(PixBitmap dest)
         {
             // Init must run first or the cast is null.
-            var eff = m_Effect as ToneMappingEffect;
+            var eff = m_Effect as Shaders.ToneMappingEffect;
             eff.BlueShift = d_BlueShift;
             eff.Defog = d_Defog;
             eff.Exposure = d_Exposure;

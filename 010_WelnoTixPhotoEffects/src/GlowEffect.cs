@@ -1,7 +1,6 @@
 using System.Windows.Media.Effects;
 
 using WelnoTix.Imaging;
-using WelnoTix.Filters;
 
 namespace WelnoTix.PhotoEffects
 {

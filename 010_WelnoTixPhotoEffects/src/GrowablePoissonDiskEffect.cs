@@ -1,8 +1,6 @@
 using System;
 using WelnoTix.Imaging;
-using WelnoTix.Base.Imaging;
 using System.Windows;
-using WelnoTix.ShaderEffects;
 
 namespace WelnoTix.PhotoEffects
 {

@@ -44,8 +44,7 @@ namespace WelnoTix.PhotoEffects
             set
             {
                 m_Brush = value;
-                // The notified name differs from the property name BrushColor.
-                OnPropertyChanged("ColorBrush");
+                OnPropertyChanged("BrushColor");
                 Update();
             }
         }

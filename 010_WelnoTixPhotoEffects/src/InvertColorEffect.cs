@@ -1,5 +1,4 @@
 using WelnoTix.Imaging;
-using WelnoTix.Base.Imaging;
 
 namespace WelnoTix.PhotoEffects
 {

@@ -22,8 +22,7 @@ namespace WelnoTix.PhotoEffects
 		}
 		
 		/// <summary>
-		/// The setter accepts 0..360, but Render feeds the value straight to Math.Sin and Math.Cos,
-		/// which take radians.
+		/// The setter accepts 0..360 degrees; Render turns them into radians for Math.Sin and Math.Cos.
 		/// </summary>
 		public double Direction
 		{
@@ -113,7 +112,7 @@ namespace WelnoTix.PhotoEffects
 			shader.BrightThreshold = d_Threshold;
 			// A unit vector built from the angle, with sine on X and cosine on Y. For example, 0
 			// gives (0, 1).
-			shader.Direction = new Vector(Math.Sin( d_Direction), Math.Cos(d_Direction));
+			shader.Direction = new Vector(Math.Sin(d_Direction * Math.PI / 180), Math.Cos(d_Direction * Math.PI / 180));
 			// The shader is given the source size in pixels on every render.
 			shader.InputSize = new Size( (double)m_Original.PixelWidth,(double)m_Original.PixelHeight);
 			shader.Scale = d_Scale;

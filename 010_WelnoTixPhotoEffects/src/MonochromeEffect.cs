@@ -1,6 +1,5 @@
 using WelnoTix.Imaging;
 using System.Windows.Media;
-using WelnoTix.Base.Imaging;
 
 namespace WelnoTix.PhotoEffects
 {

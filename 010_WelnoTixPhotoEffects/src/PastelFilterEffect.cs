@@ -1,6 +1,5 @@
 using System;
 
-using WelnoTix.Filters;
 using WelnoTix.Imaging;
 
 namespace WelnoTix.PhotoEffects

@@ -3,7 +3,6 @@ using System.Windows;
 
 using WelnoTix.Base;
 using WelnoTix.Imaging;
-using WelnoTix.Imaging.PointSamplingMethods;
 using WelnoTix.Shaders;
 
 namespace WelnoTix.PhotoEffects

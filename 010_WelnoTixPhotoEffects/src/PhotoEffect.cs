@@ -16,7 +16,7 @@ namespace WelnoTix.PhotoEffects {
 	/// </summary>
 	public abstract class PhotoEffect : System.ComponentModel.INotifyPropertyChanged {
 
-		public abstract void Render( PixBitmap dest );
+		public virtual void Render( PixBitmap dest ) { }
 
 		public string EffectName {
 			get { return s_EffectName; }

@@ -91,7 +91,12 @@ namespace WelnoTix.PhotoEffects
         None,
         ColorPicker,
         CenterX,
-        CenterY
+        CenterY,
+        // Names the main program uses for the same options.
+        Continuous = None,
+        GeneralParameter = None,
+        Colors = ColorPicker,
+        ColorParameter = ColorPicker
     }
 
     /// <summary>
@@ -105,6 +110,9 @@ namespace WelnoTix.PhotoEffects
         ShouldShowGridOverlay = 2,
         ShouldShow3rdsGridOverlay = 4,
         ShouldShowRuler = 8,
-        ShouldSupportRectRegion = 16
+        ShouldSupportRectRegion = 16,
+        // Names the main program uses: painted (freehand) touch-ups, and effects with no overlay.
+        RetouchFreehand = ShouldProvideBrushableOverlay,
+        StaticPhoto = None
     }
 }

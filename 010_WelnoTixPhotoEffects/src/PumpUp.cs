@@ -7,7 +7,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Media.Effects;
 
 using WelnoTix.Shaders;
-using WelnoTix.Filters;
 using WelnoTix.Imaging;
 
 namespace WelnoTix.PhotoEffects
@@ -150,7 +149,7 @@ namespace WelnoTix.PhotoEffects
         #region "Abstracts"
         public override void Init(PixBitmap original, PixBitmap previewDest)
         {
-            InitShader<PinchEffect>(original);
+            InitShader<Shaders.PinchEffect>(original);
         }
 
         public unsafe override void Render(PixBitmap dest)
@@ -163,9 +162,6 @@ namespace WelnoTix.PhotoEffects
             // 100 patch.
             d_Width = d_MaxRadius * 2;
             d_Height = d_MaxRadius * 2;
-            // Render overwrites Strength with the edge softness, so the Strength property value is
-            // replaced on every render.
-            d_Strength = d_EdgeSoftness;
             // Four ints per pixel: a 100 x 100 patch allocates 40,000 ints for each buffer.
             int[] data = new int[(int)(d_Width * 4.0 * d_Height)];
             int[] noise = new int[(int)(d_Width * 4.0 * d_Height)];
@@ -175,7 +171,7 @@ namespace WelnoTix.PhotoEffects
             Int32Rect rect = new Int32Rect((int)(d_X - d_MaxRadius), (int)(d_Y - d_MaxRadius), (int)d_Width, (int)d_Height);
             m_Original.CopyPixels(rect, data, (int)d_Width * 4, 0);
 
-            PinchEffect effect = new PinchEffect();
+            Shaders.PinchEffect effect = new Shaders.PinchEffect();
             effect.AspectRatio = d_AspectRatio;
             // Center, Radius and Strength are in the shader's 0..1 texture space of the patch, not
             // in image pixels.

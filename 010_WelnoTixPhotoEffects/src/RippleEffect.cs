@@ -5,7 +5,6 @@ using WelnoTix.Base;
 
 using System.Windows.Media.Media3D;
 using WelnoTix.Imaging;
-using WelnoTix.Imaging.PointSamplingMethods;
 
 using WelnoTix.Shaders;
 

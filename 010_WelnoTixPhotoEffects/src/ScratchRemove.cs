@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Media;
 using WelnoTix.Imaging;
-using WelnoTix.Imaging.PointSamplingMethods;
 using System.Collections.Generic;
 using WelnoTix.Base;
 

@@ -4,7 +4,6 @@ using System.Windows.Media;
 
 using WelnoTix.Base;
 using WelnoTix.Imaging;
-using WelnoTix.Imaging.PointSamplingMethods;
 using WelnoTix.Shaders;
 
 namespace WelnoTix.PhotoEffects

@@ -165,7 +165,7 @@ namespace WelnoTix.PhotoEffects
 
         public override void Init(PixBitmap original, PixBitmap previewDest)
         {
-            InitShader<PinchEffect>(original);
+            InitShader<Shaders.PinchEffect>(original);
         }
 
 		public override unsafe void Render(PixBitmap dest)
@@ -178,8 +178,6 @@ namespace WelnoTix.PhotoEffects
 
             d_Width = radius * 2;
             d_Height = radius * 2;
-            // Render overwrites the user's Strength with the edge softness each time it runs.
-            d_Strength = d_EdgeSoftness;
 
 			// First, get the source image as a WPF-friendly image brush.
             int[] wpfPixels = new int[(int)(d_Width * 4 * d_Height)];
@@ -192,7 +190,7 @@ namespace WelnoTix.PhotoEffects
                 (int)d_Width, (int)d_Height);
 			m_Original.CopyPixels(bounds, wpfPixels, (int)d_Width * 4, 0);
 			// Set up our zoom effect.
-			PinchEffect zoomEffect = new PinchEffect();
+			Shaders.PinchEffect zoomEffect = new Shaders.PinchEffect();
 			zoomEffect.AspectRatio = d_AspectRatio;
 			zoomEffect.Center = new Point(d_CenterX, d_CenterY);
 			zoomEffect.Radius = d_Radius;

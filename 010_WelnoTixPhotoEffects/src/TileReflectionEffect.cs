@@ -1,7 +1,6 @@
 using System;
 
 using WelnoTix.Imaging;
-using WelnoTix.Filters;
 
 
 

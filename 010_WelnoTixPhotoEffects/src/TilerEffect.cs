@@ -1,6 +1,5 @@
 using System;
 using WelnoTix.Imaging;
-using WelnoTix.Base.Imaging;
 
 namespace WelnoTix.PhotoEffects
 {

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using WelnoTix.Imaging;
-using WelnoTix.Base.Imaging;
 using System.Windows;
-using WelnoTix.ShaderEffects;
 
 namespace WelnoTix.PhotoEffects
 {

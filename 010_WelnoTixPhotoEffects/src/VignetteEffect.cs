@@ -83,14 +83,14 @@ namespace WelnoTix.PhotoEffects
 
         public override void Init(PixBitmap original, PixBitmap previewDest)
         {
-            InitShader<ToneMappingEffect>(original);
+            InitShader<Shaders.ToneMappingEffect>(original);
         }
 
         public override void Render(PixBitmap dest)
         {
             // Init must have run first; without it the cast yields null and the first property
             // write throws.
-            var eff = m_Effect as ToneMappingEffect;
+            var eff = m_Effect as Shaders.ToneMappingEffect;
             eff.BlueShift = d_BlueShift;
             eff.Defog = d_Defog;
             eff.Exposure = d_Exposure;

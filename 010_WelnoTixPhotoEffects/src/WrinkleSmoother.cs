@@ -3,7 +3,6 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 
 using WelnoTix.Imaging;
-using WelnoTix.Filters;
 
 namespace WelnoTix.PhotoEffects
 {
