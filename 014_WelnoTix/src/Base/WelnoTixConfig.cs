@@ -699,7 +699,9 @@ namespace WelnoTix.Base
 
                     if (value != null)
                     {
-                        cfgKey.SetValue("PendingVer", value.ToString());
+                        // Kept with all four parts, the form InstalledVersion is written in (ToString(4))
+                        // and the .apprel files are named by; a version from the server may have fewer.
+                        cfgKey.SetValue("PendingVer", new Version(value.Major, value.Minor, Math.Max(value.Build, 0), Math.Max(value.Revision, 0)).ToString());
                     }
                     else
                     {
