@@ -108,7 +108,7 @@ namespace WelnoTix.UIControls
         /// Same logical-parent walk as FindParentOfType, looking for the nearest IWelnoTixHost,
         /// starting with fe itself; null when none is found.
         /// </summary>
-        public static IWelnoTixHost GetHost(FrameworkElement fe)
+        public static IWelnoTixHost GetHost(this FrameworkElement fe)
         {
             while (fe != null)
             {
@@ -127,7 +127,7 @@ namespace WelnoTix.UIControls
         /// updates it; otherwise adds a new one. bInsFirst puts a new transform ahead of existing
         /// ones in the group, so it is applied before them.
         /// </summary>
-        public static void SetScaleTransform(UIElement uie, double xs, double ys, double cx, double cy, bool bInsFirst)
+        public static void SetScaleTransform(this UIElement uie, double xs, double ys, double cx, double cy, bool bInsFirst)
         {
             ScaleTransform ft = WelnoTix.Base.Utils.GetTransform<ScaleTransform>(uie.RenderTransform);
             if (ft == null)

@@ -794,9 +794,9 @@ namespace WelnoTix.UIControls
                     // than the old, is ignored and leaves the new surface blank.
                     try
                     {
-                        newSurface.CopyPixels(
+                        m_Surface.CopyPixels(
                             new Int32Rect(0, 0, m_Surface.PixelWidth, m_Surface.PixelHeight),
-                            m_Surface.Buffer, m_Surface.BufferSize, m_Surface.Stride);
+                            newSurface.Buffer, newSurface.BufferSize, newSurface.Stride);
                     }
                     catch { }
                 }

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 
 using WelnoTix.UIControls;
-using WelnoTix.Adorners;
 
 
 namespace WelnoTix.UIControls.Adorners.Frames

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 
 
 using WelnoTix.UIControls;
-using WelnoTix.Adorners;
 
 namespace WelnoTix.UIControls.Adorners.Frames
 {
