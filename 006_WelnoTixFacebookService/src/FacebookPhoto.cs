@@ -411,10 +411,6 @@ namespace WelnoTix.FacebookService
 					stream_request.Write(endBoundary, 0, endBoundary.Length);
 					this.DownloadAmount += endBoundary.Length;
 				}
-				// Marked complete before the server response is read, so a failed response still
-				// shows as finished.
-				this.SetActionComplete();
-
 				response = objRequest.GetResponse();
 				resultJSON = "";
 
@@ -436,6 +432,7 @@ namespace WelnoTix.FacebookService
 				// same, the delete removes the only copy.
 				File.Copy(fullPath, this.LocalCopyFullPath, true);
 				File.Delete(fullPath);
+				this.SetActionComplete();
 			}
 			catch (Exception ex)
 			{

@@ -391,6 +391,19 @@ namespace WelnoTix.FileBrowser
                     this.BeginUploadPhoto(photo, m_OpenedPhoto.LocalCopyFullPath);
                     return;
                 }
+                else if (this.tvBrowsableItemTree.SelectedItem is FlickrPhotoSetFolder)
+                {
+                    // Uploaded to the photostream; a new set is made around it once its id is known
+                    FlickrPhotoSetFolder setFolder = this.tvBrowsableItemTree.SelectedItem as FlickrPhotoSetFolder;
+                    FlickrPhoto photo = new FlickrPhoto(null, tbPhotoSaveTitle.Text + ".jpg", null, null, null, setFolder);
+
+                    // Add the actual dimensions of the photo
+                    photo.Width = m_OpenedPhoto.Width;
+                    photo.Height = m_OpenedPhoto.Height;
+
+                    this.BeginUploadPhoto(photo, m_OpenedPhoto.LocalCopyFullPath);
+                    return;
+                }
                 else if (this.tvBrowsableItemTree.SelectedItem is PicasaPhotoAlbum)
                 {
                     PicasaPhotoAlbum photoSet = this.tvBrowsableItemTree.SelectedItem as PicasaPhotoAlbum;
@@ -581,6 +594,8 @@ namespace WelnoTix.FileBrowser
                     GotoFlickr();
                 else if (initService == "picasa")
                     GotoPicasa();
+                else if (initService == "mycomputer")
+                    GotoMyComputer();
                 else
                     GotoEntry();
 
@@ -1120,6 +1135,7 @@ namespace WelnoTix.FileBrowser
                     string sSearchPar = ID + "pixdelm" + tbNewFolderName.Text;
                     FlickrPhotoSetFolder photoSetFolder = tvBrowsableItemTree.SelectedItem as FlickrPhotoSetFolder;
                     photoSetFolder.AddContainer(sSearchPar);
+                    b_IsAddToNewAlbum = false;
                 }
             }
             else if (tvBrowsableItemTree.SelectedItem is FlickrPhotoSet)

@@ -309,7 +309,6 @@ namespace WelnoTix.FlickrService
                         DownloadAmount = position;
                     }
                 }
-                SetActionComplete();
 
                 //catch the confirmation message
                 HttpWebResponse webresponse = (HttpWebResponse)request.GetResponse();
@@ -330,6 +329,7 @@ namespace WelnoTix.FlickrService
                 // name to the new one, overwriting any existing file.
                 File.Copy(fullpath, LocalCopyFullPath, true);
                 File.Delete(fullpath);
+                SetActionComplete();
             }
             catch (Exception e)
             {

@@ -96,6 +96,25 @@ namespace WelnoTix.FlickrService
             ThreadPool.QueueUserWorkItem(new WaitCallback(GetPhotoSets));
         }
 
+        /// <summary>
+        /// The folder itself lists the photos that are in no set.
+        /// </summary>
+        public override void RefreshChildren(bool bForce)
+        {
+            ThreadPool.QueueUserWorkItem(new WaitCallback(GetPhotosNotInAlbum));
+        }
+
+        /// <summary>
+        /// Flickr makes a set only around a first photo, so name arrives as the photo id, then
+        /// "pixdelm", then the title. The set is made on a pool thread and then the list is
+        /// fetched again, so nothing is returned here.
+        /// </summary>
+        public override IContainer AddContainer(string name)
+        {
+            ThreadPool.QueueUserWorkItem(new WaitCallback(CreatePhotoSet), name);
+            return null;
+        }
+
         #endregion ------------------------- Overrides --------------------------------
         #region ---------------------- Asynchronous Methods ------------------------------
 
@@ -142,6 +161,34 @@ namespace WelnoTix.FlickrService
             }
             catch
             { }
+        }
+
+        private void CreatePhotoSet(object state)
+        {
+            FlickrConnector fc = this.Owner as FlickrConnector;
+            string[] parts = ((string)state).Split(new string[] { "pixdelm" }, 2, StringSplitOptions.None);
+            string photoId = parts[0];
+            string title = parts[1];
+
+            // Signed like the other calls: names in alphabetical order, the title unescaped.
+            string strInput = fc.Secret + "api_key" + fc.ApiKey + "auth_token" + fc.AccessToken + "methodflickr.photosets.create" + "primary_photo_id" + photoId + "title" + title;
+            string md5 = fc.CalculateMD5Hash(strInput);
+            string strURL = @"https://api.flickr.com/services/rest/?method=flickr.photosets.create&api_key=" + fc.ApiKey + @"&primary_photo_id=" + photoId + @"&title=" + Uri.EscapeDataString(title) + @"&auth_token=" + fc.AccessToken + @"&api_sig=" + md5;
+
+            try
+            {
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(strURL);
+                request.Method = "POST";
+
+                WebResponse response = request.GetResponse();
+                response.Close();
+
+                GetPhotoSets(null);
+            }
+            catch (Exception err)
+            {
+                WelnoTixConfig.Instance.LogError(err);
+            }
         }
 
         /// <summary>

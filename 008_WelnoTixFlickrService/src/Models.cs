@@ -24,6 +24,29 @@ namespace WelnoTix.FlickrService
         public FlkPhoto[] photoss { get; set; }
     }
 
+    /// <summary>
+    /// One photo element of a listing. Only id and title come from the reply; the sources, url
+    /// and size are filled in from flickr.photos.getSizes.
+    /// </summary>
+    [Serializable()]
+    public class FlkPhoto
+    {
+        [XmlAttribute("id")]
+        public string Id { get; set; }
+        [XmlAttribute("title")]
+        public string Title { get; set; }
+        [XmlIgnore]
+        public string ThumbSource { get; set; }
+        [XmlIgnore]
+        public string OriginalSource { get; set; }
+        [XmlIgnore]
+        public string OriginalUrl { get; set; }
+        [XmlIgnore]
+        public int Width { get; set; }
+        [XmlIgnore]
+        public int Height { get; set; }
+    }
+
     [Serializable(), XmlRoot("rsp")]
     public class RespPhotoSizes
     {

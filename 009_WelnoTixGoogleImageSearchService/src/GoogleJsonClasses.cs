@@ -1,6 +1,3 @@
-using System.ServiceModel;
-using System.ServiceModel.Web;
-
 namespace WelnoTix.GoogleImageSearchService
 {
     /// <summary>

@@ -312,7 +312,6 @@ namespace WelnoTix.PicasaWAService
                 #endregion
 
                 #region read response over the established connection
-                SetActionComplete();
                 string result = request.GetResponseAsString();
 
                 // load results in Xml
@@ -329,6 +328,7 @@ namespace WelnoTix.PicasaWAService
                 EnsurePhotoIDIsFileName();
                 File.Copy(filePath, LocalCopyFullPath, true);
                 File.Delete(filePath);
+                SetActionComplete();
 
                 #endregion
             }

@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Windows.Media.Imaging;
+using WelnoTix.Base;
+
+namespace WelnoTix.LocalFSService
+{
+    /// <summary>
+    /// A picture file on disk. The editor works on a copy named by a new Guid in the connector's
+    /// cache folder; SavePhoto and SyncLocalcopy write the file itself.
+    /// </summary>
+    public class LocalFSPhoto : PhotoBase
+    {
+        public override string ThumbnailFullPath
+        {
+            get { return FullName; }
+        }
+
+        public LocalFSPhoto(string name, IContainer parent)
+        {
+            s_Name = name;
+            s_FileExtension = Path.GetExtension(name);
+            s_LocalCopyName = Guid.NewGuid().ToString() + s_FileExtension;
+            m_Parent = parent;
+        }
+
+        /// <summary>
+        /// Copies the file into the cache at once, so the copy is ready when this returns.
+        /// </summary>
+        public override void GetLocalCopy()
+        {
+            File.Copy(FullName, LocalCopyFullPath, true);
+            SetActionComplete();
+        }
+
+        /// <summary>
+        /// Writes the edited local copy back over the file, in the file's own format.
+        /// </summary>
+        public override void SyncLocalcopy()
+        {
+            BitmapSource bs;
+            using (FileStream fs = File.OpenRead(LocalCopyFullPath))
+            {
+                bs = BitmapDecoder.Create(fs, BitmapCreateOptions.None, BitmapCacheOption.OnLoad).Frames[0];
+            }
+            SavePhoto(bs);
+        }
+
+        public override void DeleteLocalCopy()
+        {
+            if (File.Exists(LocalCopyFullPath))
+                File.Delete(LocalCopyFullPath);
+        }
+
+        /// <summary>
+        /// The format follows the file's extension: PNG, BMP or TIFF, and JPEG for any other.
+        /// </summary>
+        public override void SavePhoto(BitmapSource bs)
+        {
+            BitmapEncoder encoder;
+            string ext = s_FileExtension.ToLowerInvariant();
+            if (ext == ".png")
+                encoder = new PngBitmapEncoder();
+            else if (ext == ".bmp")
+                encoder = new BmpBitmapEncoder();
+            else if (ext == ".tif" || ext == ".tiff")
+                encoder = new TiffBitmapEncoder();
+            else
+            {
+                JpegBitmapEncoder jpeg = new JpegBitmapEncoder();
+                jpeg.QualityLevel = 90;
+                encoder = jpeg;
+            }
+            encoder.Frames.Add(BitmapFrame.Create(bs));
+
+            using (FileStream fs = File.Create(FullName))
+            {
+                encoder.Save(fs);
+            }
+        }
+
+        public override void LoadMetaData()
+        {
+            IPhoto photo = this;
+            MetaTagHandler.LoadMetaData(FullName, ref photo);
+        }
+    }
+}
