@@ -6,8 +6,6 @@ using WelnoTix.Base;
 using WelnoTix.Imaging;
 using Amazifier.Properties;
 using System.Windows.Media.Effects;
-using WelnoTix.ShaderEffects;
-using WelnoTix.PhotoEffect;
 using Amazifier;
 
 namespace Amazifier

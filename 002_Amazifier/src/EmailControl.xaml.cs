@@ -116,7 +116,22 @@ namespace Amazifier
 
 				// Runs the upload on a pool thread so the UI stays responsive; s_To, s_From,
 				// s_Subject and both byte arrays are read there after this handler returns.
-				ThreadPool.QueueUserWorkItem(SendMail);
+				ThreadPool.QueueUserWorkItem(TrySendMail);
+			}
+		}
+
+		// A failed upload on the pool thread is logged and the progress panel closed, instead of
+		// ending the process.
+		private void TrySendMail(object state)
+		{
+			try
+			{
+				SendMail(state);
+			}
+			catch (Exception x)
+			{
+				WelnoTixConfig.Instance.LogError(x);
+				Dispatcher.Invoke(new Action<IActivityReporter>(InvokePhotoActionComplete), this);
 			}
 		}
 

@@ -1,6 +1,5 @@
 using System.Windows.Media.Imaging;
 using WelnoTix.Base;
-using WelnoTix.ResourceManagement;
 using WelnoTix.FileBrowser;
 using WelnoTix.AssetManager;
 using WelnoTix.UIControls;

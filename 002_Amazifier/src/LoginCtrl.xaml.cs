@@ -207,7 +207,7 @@ namespace Amazifier
 				{
 					ErrorCodes ec = (ErrorCodes)(byte)int.Parse(errCode);
 
-					if (ec == ErrorCodes.AccountIsNotLinkedYet)
+					if (ec == ErrorCodes.FBUserNotFound)
 					{
 						// this account is not created with a certain FB account
 						BtnFBLogin.Visibility = Visibility.Collapsed;
@@ -222,13 +222,13 @@ namespace Amazifier
 
 						switch (ec)
 						{
-							case ErrorCodes.UsernameNotFound:
+							case ErrorCodes.PremiumUserNotFound:
 								message = "Amazifier cannot find the Premium username you have entered. Please enter again and try.";
 								break;
-							case ErrorCodes.UsernameExpired:
+							case ErrorCodes.PremiumSubscriptionExpired:
 								message = "Sorry, the Subscription for the username you entered has expired. You can renew your subscription at http://www.photomagic.example/getpremium.aspx.";
 								break;
-							case ErrorCodes.PasswordIncorrect:
+							case ErrorCodes.PasswordDoesNotMatch:
 								message = "The password you entered does not match the password we have for you. Please enter again and try.";
 								break;
 							default:
@@ -302,13 +302,13 @@ namespace Amazifier
 
 				switch (ec)
 				{
-					case ErrorCodes.UsernameNotFound:
+					case ErrorCodes.PremiumUserNotFound:
 						message = "Amazifier cannot find the Premium username you have entered. Please enter again and try.";
 						break;
-					case ErrorCodes.UsernameExpired:
+					case ErrorCodes.PremiumSubscriptionExpired:
 						message = "Sorry, the Subscription for the username you entered has expired. You can renew your subscription at http://www.photomagic.example/getpremium.aspx.";
 						break;
-					case ErrorCodes.PasswordIncorrect:
+					case ErrorCodes.PasswordDoesNotMatch:
 						message = "The password you entered does not match the password we have for you. Please enter again and try.";
 						break;
 					default:

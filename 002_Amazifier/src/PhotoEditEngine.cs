@@ -457,7 +457,7 @@ namespace Amazifier
         {
             String descr = pud.PeActionType.ToString() + " ";
             // The label reads like "<action> Sticker" or "<action> Seal".
-            descr += (pud.AssetType == PixAssetType.PixSticker) ? "Sticker" : "Seal";
+            descr += (pud.AssetType == PixAssetType.Stickers) ? "Sticker" : "Seal";
 
             UndoData ud = new UndoData();
             ud.Action = ActionType.PixElementUndo;                        
@@ -754,7 +754,7 @@ namespace Amazifier
                 // A thumbnail that cannot be deleted now, for example because it is still open, is
                 // scheduled for removal at the next reboot.
                 try { File.Delete(rf.ThumbnailPath); }
-                catch { Win32.MoveFileEx(rf.ThumbnailPath, "", MoveFileFlags.DELAY_UNTIL_REBOOT); }
+                catch { Win32.MoveFileEx(rf.ThumbnailPath, "", MoveFileFlags.MOVEFILE_DELAY_UNTIL_REBOOT); }
             }
             
             SaveRecentFiles();

@@ -25,11 +25,9 @@ using WelnoTix.Shaders;
 using WelnoTix.UIControls;
 using WelnoTix.UIControls.Adorners;
 using WelnoTix.UIControls.Adorners.Frames;
-using WelnoTix.UIControls.Controls;
 
 using Artefact.Animation;
 using WelnoTix.AssetManager;
-using WelnoTix.PhotoEffects.Controls;
 
 namespace Amazifier
 {
@@ -382,7 +380,7 @@ namespace Amazifier
         //    adjust effect experimental stuff
         // =============================================
 
-        private readonly HSBEffect m_ExposureHSBEffect = new HSBEffect();
+        private readonly WelnoTix.Shaders.HSBEffect m_ExposureHSBEffect = new WelnoTix.Shaders.HSBEffect();
         private readonly ContrastAdjustEffect m_ExposureBrightnessContrastEffect = new ContrastAdjustEffect();
         private TemperatureAdjust m_TempAdjEffect = new TemperatureAdjust();
 
@@ -403,14 +401,14 @@ namespace Amazifier
         //      slim down and pump up Stuff
         // =============================================
 
-        private PinchEffect m_PumpUpPinchEffect = new PinchEffect();
-        private PinchEffect m_SlimDownPinchEffect = new PinchEffect();
+        private WelnoTix.Shaders.PinchEffect m_PumpUpPinchEffect = new WelnoTix.Shaders.PinchEffect();
+        private WelnoTix.Shaders.PinchEffect m_SlimDownPinchEffect = new WelnoTix.Shaders.PinchEffect();
 
         // ==============================================
         //      photo frame Stuff
         // =============================================
 
-        private List<HSBEffect> lst_PhotoFrameHSBPlanes = new List<HSBEffect>();
+        private List<WelnoTix.Shaders.HSBEffect> lst_PhotoFrameHSBPlanes = new List<WelnoTix.Shaders.HSBEffect>();
 
      
 
@@ -418,7 +416,7 @@ namespace Amazifier
         public PhotoEditorCtrl()
         {
             InitializeComponent();
-          
+            HookLayoutEvents();
 
             //
             // setup zoom
@@ -499,6 +497,383 @@ namespace Amazifier
             m_AutoScrollMgr.Init();
 
         }
+        #endregion
+
+        #region Layout Event Wiring
+
+        void HookLayoutEvents()
+        {
+            KeyUp += UserControl_KeyUp;
+
+            //Function selectors
+            rbbRotate.Checked += FunctionRBChecked;
+            rbbCrop.Checked += FunctionRBChecked;
+            rbbResize.Checked += FunctionRBChecked;
+            rbbScribble.Checked += FunctionRBChecked;
+            rbbExposure.Checked += FunctionRBChecked;
+            rbbTouchup.Checked += FunctionRBChecked;
+
+            //Bottom panel
+            BtnZoom.MouseEnter += BtnZoom_MouseEnter;
+            BtnCombine.Click += BtnCombine_Click;
+            BtnInfo.Checked += BtnInfo_Checked;
+            BtnInfo.Unchecked += BtnInfo_Unchecked;
+            BtnHistogram.Click += BtnHistogram_Checked;
+            BtnConfig.MouseEnter += BtnConfig_MouseEnter;
+
+            //Editing surface
+            EditViewPort.ScrollChanged += EditViewPort_ScrollChanged;
+            EditSpace.MouseWheel += DefaultView_MouseWheel;
+            EditSpace.MouseLeftButtonUp += DefaultView_MouseLeftButtonUp;
+            EditSpace.MouseLeftButtonDown += DefaultView_MouseLeftButtonDown;
+            EditSpace.MouseMove += DefaultView_MouseMove;
+            EditSpace.MouseLeave += DefaultView_MouseLeave;
+            DefaultView.SizeChanged += DefaultView_SizeChanged;
+            ((UIElement)InkSheet).MouseWheel += InkSheet_MouseWheel;
+            EffectsView.MouseWheel += EffectsView_MouseWheel;
+            EffectsView.MouseLeftButtonDown += EffectsView_MouseLeftButtonDown;
+
+            //Side tool panels
+            BtnStickers.MouseEnter += FunctionBtnEnter;
+            BtnTextNSeals.MouseEnter += FunctionBtnEnter;
+            BtnFrames.MouseEnter += FunctionBtnEnter;
+            BtnEffects.MouseEnter += FunctionBtnEnter;
+            BtnTouchup.MouseEnter += FunctionBtnEnter;
+            BtnScribble.MouseEnter += FunctionBtnEnter;
+            btnFBShare.Click += btnFBShare_Click;
+            BtnFamousMe.MouseEnter += FunctionBtnEnter;
+            BtnFamousPals.MouseEnter += FunctionBtnEnter;
+
+            //Operation panels and main menu
+            OperationCtrlPanels.MouseEnter += OpCtrlPanels_MouseEnter;
+            OperationCtrlPanels.MouseLeave += OpCtrlPanels_MouseLeave;
+            OperationCtrlPanels.SizeChanged += OperationCtrlPanels_SizeChanged;
+            btnFrontPlateAmzi.Click += btnFrontPlateAmzi_Click;
+            BtnFileOpen.MouseEnter += MainMnuBtn_MouseEnter;
+            BtnFileSave.MouseEnter += MainMnuBtn_MouseEnter;
+            BtnUndo.MouseEnter += MainMnuBtn_MouseEnter;
+            BtnUndo.Click += BtnUndo_Click;
+            BtnRedo.MouseEnter += MainMnuBtn_MouseEnter;
+            BtnRedo.Click += BtnRedo_Click;
+            BtnPrint.Click += BtnPrint_Click;
+            BtnPrint.MouseEnter += MainMnuBtn_MouseEnter;
+            BtnFullScreen.Click += BtnFullScreen_Click;
+            BtnFullScreen.MouseEnter += MainMnuBtn_MouseEnter;
+            BtnFullScreen.MouseLeave += BtnFullScreen_MouseLeave;
+
+            //File open drop down
+            OpenFileDropDown.MouseLeave += OpenFileDropDown_MouseLeave;
+            ListRecentFiles.SelectionChanged += ListRecentFiles_SelectionChanged;
+            TextBoxOnlineSearch.KeyDown += TextBoxOnlineSearch_KeyDown;
+            BtnOnlinePhotoSearchGo.Click += BtnOnlinePhotoSearchGo_Click;
+            BtnOpenFile.Click += BtnOpenFile_Click;
+            // All open-service buttons, Local included, share BtnOpenFile_Click with BtnOpenFile.
+            // The handler tells the source apart by sender.
+            foreach (Button serviceBtn in new[] { BtnOpenFile_Local, BtnOpenFile_FB, BtnOpenFile_Flickr,
+                BtnOpenFile_Picasa, BtnOpenFile_Myspace, BtnOpenFile_Photobucket })
+            {
+                serviceBtn.Click += BtnOpenFile_Click;
+                serviceBtn.MouseEnter += FileOpen_ServiceIcon_MouseEnter;
+                serviceBtn.MouseLeave += FileOpen_ServiceIcon_MouseLeave;
+            }
+
+            //File save drop down
+            SaveFileDropDown.MouseLeave += SaveFileDropDown_MouseLeave;
+            BtnSaveFileNow.Click += BtnSaveFileNow_Click;
+            BtnSaveAs.Click += BtnSaveAs_Click;
+            BtnSetWallpaper.Click += BtnSetWallpaper_Click;
+            BtnCloseFile.Click += BtnCloseFile_Click;
+            BtnPubToFBWall.Click += BtnPubToFBWall_Click;
+            BtnEmailPostCard.Click += BtnEmailPostCard_Click;
+            // All save-service buttons share BtnSaveFile_Click, which tells the service apart by
+            // sender.
+            foreach (Button serviceBtn in new[] { BtnSaveFile_FB, BtnSaveFile_Flickr, BtnSaveFile_Picasa,
+                BtnSaveFile_Myspace, BtnSaveFile_Photobucket, BtnSaveFile_Twitter })
+            {
+                serviceBtn.Click += BtnSaveFile_Click;
+                serviceBtn.MouseEnter += FileOpen_ServiceIcon_MouseEnter;
+                serviceBtn.MouseLeave += FileOpen_ServiceIcon_MouseLeave;
+            }
+
+            //Undo and redo stacks
+            UndoStackBorder.MouseLeave += UndoStackBorder_MouseLeave;
+            listUndoData.SelectionChanged += listUndoData_SelectionChanged;
+            UndoBtnOvl.MouseDown += UndoBtnOvl_MouseDown;
+            RedoStackBorder.MouseLeave += RedoStackBorder_MouseLeave;
+            listRedoData.SelectionChanged += listRedoData_SelectionChanged;
+            RedoBtnOvl.MouseDown += RedoBtnOvl_MouseDown;
+
+            //Print options
+            PrintOptsDropDown.MouseLeave += PrintOptsDropDown_MouseLeave;
+            BtnGreetingsPrint.Click += BtnGreetingsPrint_Click;
+            BtnCoolPrint.Click += BtnCoolPrint_Click;
+            BtnStdPrint.Click += BtnStdPrint_Click;
+
+            //Crop panel
+            BtnAcceptCrop.Click += BtnAcceptCrop_Click;
+            BtnCancelCrop.Click += BtnCancelCrop_Click;
+            CmboCropCommonSizes.SelectionChanged += CmboCropCommonSizes_SelectionChanged;
+            numericCropWidth.ValueChanged += numericCropWidth_ValueChanged;
+            numericCropHeight.ValueChanged += numericCropHeight_ValueChanged;
+            ckbCropMaintainSize.Checked += ckbCropMaintainSize_Checked;
+            ckbCropMaintainSize.Unchecked += ckbCropMaintainSize_Unchecked;
+            ckbCropMaintainProportions.Unchecked += ckbCropMaintainProportions_Unchecked;
+            ckbCropMaintainProportions.Checked += ckbCropMaintainProportions_Checked;
+
+            //Resize panel
+            CmboResizeCommonSizes.SelectionChanged += CmboResizeCommonSizes_SelectionChanged;
+            ResizeHeightSlider.ValueChanged += ResizeHeightSlider_ValueChanged;
+            ResizeWidthSlider.ValueChanged += ResizeWidthSlider_ValueChanged;
+            ResizeResetBtn.Click += ResizeResetBtn_Click;
+            BtnAcceptResize.Click += BtnAcceptResize_Click;
+            BtnCancelResize.Click += BtnCancelResize_Click;
+
+            //Exposure panel
+            ExposureContrastSlider.ValueChanged += ExposureContrastSlider_ValueChanged;
+            ExposureBrightnessSlider.ValueChanged += ExposureBrightnessSlider_ValueChanged;
+            BtnAcceptExposure.Click += BtnAcceptExposure_Click;
+            BtnCancelExposure.Click += BtnCancelExposure_Click;
+            ExposureResetBtn.Click += ExposureResetBtn_Click;
+            ExposureTemperatureSlider.ValueChanged += ExposureTemperatureSlider_ValueChanged;
+            ExposureSaturationSlider.ValueChanged += ExposureSaturationSlider_ValueChanged;
+            ExposureAutofixBtn.Click += ExposureAutofixBtn_Click;
+
+            //Touchup panel
+            TouchupControlPanel.DataContextChanged += TouchupControlPanel_DataContextChanged;
+            TouchUpStrengthSlider.ValueChanged += TouchUpStrengthSlider_ValueChanged;
+            BtnApplyTouchup.Click += BtnApplyTouchup_Click;
+            BtnCancelTouchup.Click += BtnCancelTouchup_Click;
+            TouchupCustomColorBtn.MouseEnter += TouchupCustomColorBtn_MouseEnter;
+            TouchupEraserBtn.Click += TouchupEraserBtn_Click;
+            HookTouchupColorButtons(LipGlossColorsPanel);
+            HookTouchupColorButtons(HairColorsPanel);
+            HookTouchupColorButtons(BlushColorsPanel);
+            HookTouchupColorButtons(EyeColorsPanel);
+            TouchupColorPickerBorder.MouseLeave += TouchupColorPickerBorder_MouseLeave;
+            TouchupColorPicker.ColorChanged += TouchupColorPicker_ColorChanged;
+
+            //Scribble panel
+            btnScribbleErase.Click += btnScribbleMode_Click;
+            btnScribbleClose.Click += btnScribbleClose_Click;
+            btnScribbleApply.Click += btnScribbleApply_Click;
+            btnScribbleClear.Click += btnScribbleClear_Click;
+            StrokeColorRect.MouseEnter += StrokeColorRect_MouseEnter;
+            StrokeColorPicker.MouseLeave += StrokeColorPicker_MouseLeave;
+            StrokeColorPickerCtrl.ColorChanged += StrokeColorPickerCtrl_ColorChanged;
+            StencilColorRect.MouseEnter += StencilColorRect_MouseEnter;
+            ScribbleToggleRandColor.Click += ScribbleToggleRandColor_Click;
+            ScribbleToggleRandOpacity.Click += ScribbleToggleRandOpacity_Click;
+            ScribbleToggleRandAngle.Click += ScribbleToggleRandAngle_Click;
+            ScribbleToggleRandScatter.Click += ScribbleToggleRandScatter_Click;
+            StencilBrushPicker.MouseLeave += StencilBrushPicker_MouseLeave;
+            StencilColorPicker.ColorChanged += StencilColorPicker_ColorChanged;
+            btnScribbleRedo.Click += btnScribbleRedo_Click;
+            btnScribbleUndo.Click += btnScribbleUndo_Click;
+
+            //Function adjust panels
+            FunctionAdjustPanels.MouseEnter += OpCtrlPanels_MouseEnter;
+            FunctionAdjustPanels.MouseLeave += OpCtrlPanels_MouseLeave;
+            FunctionAdjustPanels.SizeChanged += FunctionAdjustPanels_SizeChanged;
+
+            //Sticker adjustments
+            StickerAdjustPnl.DataContextChanged += StickerAdjustPnl_DataContextChanged;
+            StickerShadowSlider.ValueChanged += StickerShadowSlider_ValueChanged;
+            StickerToggleFlipHoriz.Click += StickerFlipToggle;
+            StickerToggleFlipVert.Click += StickerFlipToggle;
+            // The six sticker action buttons share one handler, which picks the action from the
+            // sender.
+            foreach (Button actionBtn in new[] { StickerResetBtn, StickerDeleteBtn, StickerSendToBackBtn,
+                StickerSendBackwdBtn, StickerBringForwardBtn, StickerBringToFrontBtn })
+                actionBtn.Click += StickerActionBtn_Click;
+
+            //Text and seal adjustments
+            TextSealAdjustPnl.DataContextChanged += TextSealAdjustPnl_DataContextChanged;
+            TextShadowSlider.ValueChanged += TextShadowSlider_ValueChanged;
+            SealHueSlider.ValueChanged += SealHueSlider_ValueChanged;
+            SealSatSlider.ValueChanged += SealSatSlider_ValueChanged;
+            TextEffectBold.Click += BoldEffectClicked;
+            TextEffectItalic.Click += ItalicEffectClicked;
+            TextEffectUnderline.Click += UnderlineEffectClicked;
+            TextSealText1.GotKeyboardFocus += TextSealText_GotKeyboardFocus;
+            TextSealText2.GotKeyboardFocus += TextSealText_GotKeyboardFocus;
+            TextSealText3.GotKeyboardFocus += TextSealText_GotKeyboardFocus;
+            FontBorder.MouseEnter += TextFonts_MouseEnter;
+            TxtColorRectOverlay.MouseEnter += TxtColorRectOverlay_MouseEnter;
+            // Same scheme as the sticker actions: one handler for all six text and seal actions.
+            foreach (Button actionBtn in new[] { TextSealResetBtn, TextSealDeleteBtn, TextSealSendToBackBtn,
+                TextSealSendBackwdBtn, TextSealBringForwardBtn, TextSealBringToFrontBtn })
+                actionBtn.Click += TextSealActionBtn_Click;
+
+            //Celeb adjustments
+            CelebAdjustPnl.DataContextChanged += CelebAdjustPnl_DataContextChanged;
+            CelebToggleFlipHoriz.Click += CelebFlipToggle;
+            CelebDeleteBtn.Click += CelebDeleteBtn_Click;
+
+            //Photo frame adjustments
+            FrameAdjustPnl.DataContextChanged += CelebAdjustPnl_DataContextChanged;
+            PhotoFrameHueSlider.ValueChanged += PhotoFrameHueSlider_ValueChanged;
+            PhotoFrameSaturationSlider.ValueChanged += PhotoFrameSaturationSlider_ValueChanged;
+            PhotoFrameBrightnessSlider.ValueChanged += PhotoFrameBrightnessSlider_ValueChanged;
+            BtnAcceptFrame.Click += BtnAcceptFrame_Click;
+            BtnCancelFrame.Click += BtnCancelFrame_Click;
+            PhotoFrameBkgBrushDisplay.MouseEnter += PhotoFrameBkgBrushDisplay_MouseEnter;
+            ckbFrameBkgTransparent.Click += ckbFrameBkgTransparent_Click;
+
+            //Photo effect adjustments
+            PhotoEffectAdjustPnl.DataContextChanged += CelebAdjustPnl_DataContextChanged;
+            BtnAcceptEffect.Click += BtnAcceptEffect_Click;
+            BtnCancelEffect.Click += BtnCancelEffect_Click;
+            EffectBrushEraseToggleBtn.Click += EffectBrushEraseToggleBtn_Click;
+            EffectBrushInvertToggleBtn.Click += EffectBrushInvertToggleBtn_Click;
+            EffectBrushSize.ValueChanged += EffectBrushSize_ValueChanged;
+            // The brush toggles, sliders and labels share one enter and leave pair, so the help
+            // shown depends on the sender.
+            foreach (UIElement brushCtrl in new UIElement[] { EffectBrushEraseToggleBtn, EffectBrushInvertToggleBtn,
+                EffectBrushSize, EffectBrushStrength, EffectBrushSoftness })
+            {
+                brushCtrl.MouseEnter += EffectBrush_MouseEnter;
+                brushCtrl.MouseLeave += EffectBrush_MouseLeave;
+            }
+            // The brush labels are found through the slider's parent. If EffectBrushSize has no
+            // logical parent, the labels get no hover handlers.
+            DependencyObject brushParamsParent = LogicalTreeHelper.GetParent(EffectBrushSize);
+            if (brushParamsParent != null)
+            {
+                // Only direct Label children of that parent are hooked; labels nested deeper are
+                // not.
+                foreach (Label paramLabel in LogicalTreeHelper.GetChildren(brushParamsParent).OfType<Label>())
+                {
+                    paramLabel.MouseEnter += EffectBrush_MouseEnter;
+                    paramLabel.MouseLeave += EffectBrush_MouseLeave;
+                }
+            }
+
+            //Overlay pickers
+            OverlayFonts.MouseLeave += OverlayFonts_MouseLeave;
+            FontListBox.SelectionChanged += FontListBox_SelectionChanged;
+            OverlayColorPicker.MouseLeave += OverlayColorPicker_MouseLeave;
+            TextColorPicker.ColorChanged += TextColorPicker_ColorChanged;
+            OverlayBrushPicker.MouseLeave += OverlayBrushPicker_MouseLeave;
+
+            //Rotate panel
+            RotateSlider.ValueChanged += RotateSlider_ValueChanged;
+            BtnFlipVert.Click += BtnFlipVert_Click;
+            BtnFlipHor.Click += BtnFlipHor_Click;
+            BtnRotate90CCW.Click += BtnRotate90CCW_Click;
+            BtnRotate90CW.Click += BtnRotate90CW_Click;
+            BtnAcceptRotate.Click += BtnAcceptRotate_Click;
+            BtnCancelRotate.Click += BtnCancelRotate_Click;
+            BtnResetRotate.Click += BtnResetRotate_Click;
+
+            //Stickers menu
+            StickersMenu.MouseLeave += MenuMouseLeave;
+            ListStickerGroups.SelectionChanged += ListStickerGroups_SelectionChanged;
+            ListStickerGroups.MouseLeave += ListStickerGroups_MouseLeave;
+            BtnStickerGroupsScrollLeft.Click += BtnStickerGroupsScrollLeft_Click;
+            BtnStickerGroupsScrollRight.Click += BtnStickerGroupsScrollRight_Click;
+            btnStickersClose.Click += btnStickersClose_Click;
+            StickerGroupListBox.SelectionChanged += StickerGroupListBox_SelectionChanged;
+            btnStickersGroupClose.Click += btnStickerGroupClose_Click;
+
+            //Text and seals menu
+            TextSealsMenu.MouseLeave += MenuMouseLeave;
+            TextSealGroupsDisplay.SelectionChanged += TextSealGroupsDisplay_SelectionChanged;
+            TextSealGroupsDisplay.MouseLeave += TextSealGroupsDisplay_MouseLeave;
+            BtnTextSealGroupsScrollLeft.Click += BtnTextSealGroupsScrollLeft_Click;
+            BtnTextSealGroupsScrollRight.Click += BtnTextSealGroupsScrollRight_Click;
+            btnTextSealsClose.Click += btnTextSealsClose_Click;
+            TextSealsDisplay.SelectionChanged += TextSealsDisplay_SelectionChanged;
+            btnTextSealsDisplayClose.Click += btnTextSealsDisplayClose_Click;
+
+            //Celebs menu
+            CelebsMenu.MouseLeave += MenuMouseLeave;
+            CelebGroupsDisplay.SelectionChanged += CelebGroupsDisplay_SelectionChanged;
+            CelebGroupsDisplay.MouseLeave += CelebGroupsDisplay_MouseLeave;
+            BtnCelebGroupsScrollLeft.Click += BtnCelebGroupsScrollLeft_Click;
+            BtnCelebGroupsScrollRight.Click += BtnCelebGroupsScrollRight_Click;
+            btnCelebsClose.Click += btnCelebsClose_Click;
+            CelebsDisplay.SelectionChanged += CelebsDisplay_SelectionChanged;
+            btnCelebsDisplayClose.Click += btnCelebsDisplayClose_Click;
+
+            //Photo frames menu
+            PhotoFramesMenu.MouseLeave += MenuMouseLeave;
+            PhotoFrameGroupsDisplay.SelectionChanged += PhotoFrameGroupsDisplay_SelectionChanged;
+            PhotoFrameGroupsDisplay.MouseLeave += PhotoFrameGroupsDisplay_MouseLeave;
+            BtnPhotoFrameGroupsScrollLeft.Click += BtnPhotoFrameGroupsScrollLeft_Click;
+            BtnPhotoFrameGroupsScrollRight.Click += BtnPhotoFrameGroupsScrollRight_Click;
+            btnPhotoFramesClose.Click += btnPhotoFramesClose_Click;
+            PhotoFramesDisplay.SelectionChanged += PhotoFramesDisplay_SelectionChanged;
+            btnPhotoFramesDisplayClose.Click += btnPhotoFramesDisplayClose_Click;
+
+            //Effects and touchup menus
+            PhotoEffectsMenu.MouseLeave += MenuMouseLeave;
+            btnEffectsClose.Click += btnEffectsClose_Click;
+            PhotoEffectsListBox.SelectionChanged += PhotoEffectsListBox_SelectionChanged;
+            TouchupMenu.MouseLeave += MenuMouseLeave;
+            // Both close buttons in the effects and touchup menus go to btnEffectsClose_Click.
+            btnEffectsClose1.Click += btnEffectsClose_Click;
+            TouchupListBox.SelectionChanged += TouchupEffectsListBox_SelectionChanged;
+
+            //Scribble menu
+            ScribbleMenu.MouseLeave += MenuMouseLeave;
+            // The scribble menu's close button reuses the sticker menu's close handler.
+            btnTextClose.Click += btnStickersClose_Click;
+            ScribbleBrushList.SelectionChanged += ScribbleBrushList_SelectionChanged;
+            BtnBrushScrollLeft.Click += BtnBrushScrollLeft_Click;
+            BtnBrushScrollRight.Click += BtnBrushScrollRight_Click;
+            ScribbleStencilList.SelectionChanged += ScribbleStencilList_SelectionChanged;
+
+            //Configuration panel
+            ConfigurationPanel.MouseLeave += ConfigurationPanel_MouseLeave;
+            cbShowTray.Click += cbShowTray_Click;
+            btnConfigClearRecentFiles.Click += btnConfigClearRecentFiles_Click;
+            btnConfigClearAutoLogin.Click += btnConfigClearAutoLogin_Click;
+            MaxRecentFilesSlider.ValueChanged += MaxRecentFilesSlider_ValueChanged;
+
+            //Zoom options
+            ZoomOptions.MouseLeave += ZoomOptions_MouseLeave;
+            // All zoom presets and fit modes share Zoom_Button_Click, which must tell them apart
+            // by sender.
+            foreach (Button zoomBtn in new[] { BtnZoom12PC, BtnZoom25PC, BtnZoom33PC, BtnZoom50PC, BtnZoom67PC,
+                BtnZoom100PC, BtnZoom150PC, BtnZoom200PC, BtnZoom400PC, BtnZoom800PC, BtnZoom1600PC,
+                BtnZoomFitToWnd, BtnZoomFitAlt, BtnZoomActualSize })
+                zoomBtn.Click += Zoom_Button_Click;
+            TxtCustomZoom.PreviewKeyDown += TxtCustomZoom_PreviewKeyDown;
+            TxtCustomZoom.GotKeyboardFocus += TxtCustomZoom_GotKeyboardFocus;
+        }
+
+        /// <summary>
+        /// Every Button anywhere under the panel, at any depth, gets the same Click handler. The
+        /// handler has to use the sender to find the chosen colour.
+        /// </summary>
+        void HookTouchupColorButtons(DependencyObject colorsPanel)
+        {
+            foreach (Button colorBtn in FindLogicalChildren<Button>(colorsPanel))
+                colorBtn.Click += TouchupColorBtn_Click;
+        }
+
+        /// <summary>
+        /// Walks the logical tree depth first. It yields a matching element and then still searches
+        /// inside it, so nested matches are returned too. Children that are not DependencyObjects,
+        /// such as plain string content, are skipped.
+        /// </summary>
+        static IEnumerable<T> FindLogicalChildren<T>(DependencyObject parent) where T : DependencyObject
+        {
+            // The results are produced lazily, so callers attach handlers while the tree is still
+            // being walked.
+            foreach (object child in LogicalTreeHelper.GetChildren(parent))
+            {
+                DependencyObject element = child as DependencyObject;
+                if (element == null) continue;
+
+                T match = element as T;
+                if (match != null) yield return match;
+
+                foreach (T descendant in FindLogicalChildren<T>(element))
+                    yield return descendant;
+            }
+        }
+
         #endregion
 
 
@@ -884,7 +1259,7 @@ namespace Amazifier
                 peui.ElementId = ste.ElementID;
                 peui.AssetID = ste.AssetID;
                 peui.AssetGroupName = null;
-                peui.AssetType = PixAssetType.Other; // stickers are from other zip
+                peui.AssetType = PixAssetType.Unknown; // stickers are from other zip
 
                 Host.EditEngine.CreateUndoDataPixElement(peui);
             }

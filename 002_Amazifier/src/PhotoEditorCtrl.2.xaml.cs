@@ -5,30 +5,20 @@ using System.Windows.Media;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using Microsoft.Win32;
-using BitmapHelper;
 using System.ComponentModel;
-using System.Printing;
 using WelnoTix.Base;
 using WelnoTix.UIControls;
 using WelnoTix.FileBrowser;
 using WelnoTix.AssetManager;
-using WelnoTix.HueGrid;
 using WelnoTix.Shaders;
-using WelnoTix.ShaderEffects;
 using WelnoTix.Imaging;
 using WelnoTix.PhotoEffects;
 using WelnoTix.Printing;
-using WelnoTix.Printing.WpfToPrint;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using Westwind.Utilities;
 using System.Windows.Data;
 using Artefact.Animation;
-using WelnoTix.Themes;
-using WelnoTix.UIControls.WPF;
-using WelnoTix.UIControls.EyeCandy;
 using WelnoTix.DataConverters;
-using Amazifier.Speech;
 
 namespace Amazifier
 {
@@ -242,12 +232,10 @@ namespace Amazifier
                 StickerShadowSlider.Value = 0;
             }
 
-            ScaleTransform st = pe.Content.RenderTransform as ScaleTransform;
-            if (st != null)
-            {
-                StickerToggleFlipVert.IsChecked = st.ScaleX == -1 ? true : false;
-                StickerToggleFlipHoriz.IsChecked = st.ScaleY == -1 ? true : false;
-            }
+            // The flip is a scale on the element itself (StickerFlipToggle), not on its content.
+            ScaleTransform st = WelnoTix.Base.Utils.GetTransform<ScaleTransform>(pe.RenderTransform);
+            StickerToggleFlipHoriz.IsChecked = st != null && st.ScaleX == -1;
+            StickerToggleFlipVert.IsChecked = st != null && st.ScaleY == -1;
 
         }
 
@@ -522,7 +510,7 @@ namespace Amazifier
             FrameworkElement seal = fe.FindName("SealCanvas") as FrameworkElement;
 
             if (seal != null)
-                m_SealHSBEffect = seal.Effect as HSBEffect;
+                m_SealHSBEffect = seal.Effect as WelnoTix.Shaders.HSBEffect;
             else
                 m_SealHSBEffect = null;
 
@@ -764,7 +752,7 @@ namespace Amazifier
             ScaleTransform st = pe.Content.RenderTransform as ScaleTransform;
             if (st != null)
             {
-                CelebToggleFlipHoriz.IsChecked = st.ScaleY == -1 ? true : false;
+                CelebToggleFlipHoriz.IsChecked = st.ScaleX == -1 ? true : false;
             }
         }
 
@@ -784,7 +772,7 @@ namespace Amazifier
 
             // The transform is replaced here, not updated through SetScaleTransform. Any other
             // scale on the celebrity's content is lost, and the undo flag is not raised.
-            pe.Content.RenderTransform = new System.Windows.Media.ScaleTransform(1, CelebToggleFlipHoriz.IsChecked.Value ? -1 : 1, 0.5, 0.5);
+            pe.Content.RenderTransform = new System.Windows.Media.ScaleTransform(CelebToggleFlipHoriz.IsChecked.Value ? -1 : 1, 1, 0.5, 0.5);
         }
 
 

@@ -399,7 +399,7 @@ namespace Amazifier
                 m_RectRgnTouchupEffectsRect.Height);
            
             // update effect
-            PinchEffect pe = m_RectRgnTouchupEffectsRect.Effect as PinchEffect;
+            WelnoTix.Shaders.PinchEffect pe = m_RectRgnTouchupEffectsRect.Effect as WelnoTix.Shaders.PinchEffect;
             if (pe != null)
             {
                 // The aspect ratio is set to 1.5 on every move or resize, replacing the 1.0
@@ -557,7 +557,7 @@ namespace Amazifier
             }
             // Pump and slim use half the slider value. Slim takes it negated, so a slider value of
             // 1.0 gives +0.5 for pump and -0.5 for slim.
-            PinchEffect pinch = m_RectRgnTouchupEffectsRect.Effect as PinchEffect;
+            WelnoTix.Shaders.PinchEffect pinch = m_RectRgnTouchupEffectsRect.Effect as WelnoTix.Shaders.PinchEffect;
             if (pinch != null)
             {
                 if (pinch == m_PumpUpPinchEffect)

@@ -191,9 +191,9 @@ namespace Amazifier
                 if (el != null)
                 {
                     if (el.Effect == null)
-                        el.Effect = new HSBEffect();
+                        el.Effect = new WelnoTix.Shaders.HSBEffect();
 
-                    lst_PhotoFrameHSBPlanes.Add(el.Effect as HSBEffect);
+                    lst_PhotoFrameHSBPlanes.Add(el.Effect as WelnoTix.Shaders.HSBEffect);
                 }
 
             }

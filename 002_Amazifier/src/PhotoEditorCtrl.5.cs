@@ -503,7 +503,8 @@ namespace Amazifier
                         break;
                 }
                 // This marks the pending state as an Add before the engine redo.
-                m_PixElementUndoState.PeActionType = PixElementActionType.Add;
+                if (m_PixElementUndoState != null)
+                    m_PixElementUndoState.PeActionType = PixElementActionType.Add;
                 Host.EditEngine.RedoPixElement(pud);
             }
             else if (undoData.Action == ActionType.ScribbleUndo)
@@ -555,7 +556,7 @@ namespace Amazifier
         {
             // Dropped images are rebuilt from their file on disk while it still exists. If it does
             // not, the asset manager lookup is used, with the record's type, id and group.
-            if (ud.AssetType == PixAssetType.ImageScribble && File.Exists(ud.AssetID))
+            if (ud.AssetType == PixAssetType.Unknown && File.Exists(ud.AssetID))
                 CreateDroppedImageCanvas(ud.AssetID, ud.ElementId);
             else
             {
@@ -679,7 +680,7 @@ namespace Amazifier
             pud.PeActionType = PixElementActionType.Update;
             pud.ElementId = pe.ElementID;
             // Anything that is not a sticker is recorded as a text seal, including dropped images.
-            pud.AssetType = (pe is StickerElement) ? PixAssetType.Sticker : PixAssetType.TextSeal;
+            pud.AssetType = (pe is StickerElement) ? PixAssetType.Stickers : PixAssetType.Seals;
             pud.AssetID = pe.AssetID;
             pud.AssetGroupName = pe.AssetGroup;
             IAdornedObject ao = pe.Tag as IAdornedObject;

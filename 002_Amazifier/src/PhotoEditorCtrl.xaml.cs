@@ -14,10 +14,8 @@ using Artefact.Animation;
 
 using WelnoTix.Base;
 using WelnoTix.Imaging;
-using WelnoTix.ShaderEffects;
 using WelnoTix.DataConverters;
 using WelnoTix.PhotoEffects;
-using WelnoTix.Goodies;
 
 namespace Amazifier
 {
@@ -46,7 +44,7 @@ namespace Amazifier
                 Point p = e.GetPosition(CustomCursorPlane);
                 // The custom cursor is centered on the pointer by offsetting it by half its size,
                 // and it is skipped while the ink sheet captures input.
-                customCursor.SlideTo(p.X - ToolCursor.Width / 2, p.Y - ToolCursor.Height / 2);
+                ToolCursor.SlideTo(p.X - ToolCursor.Width / 2, p.Y - ToolCursor.Height / 2);
             }
         }
 
@@ -128,9 +126,7 @@ namespace Amazifier
                     SizeImageToWindow(false);
                     break;
                 case "Actual Size":
-                    // This sets the slider value that corresponds to a 1:1 ratio, not the ratio
-                    // itself.
-                    d = ZoomUtils.RatioToSliderVal(1);
+                    d = 1;
                     break;
                 default:
                     d = 1;

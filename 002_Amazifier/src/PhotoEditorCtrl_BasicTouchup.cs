@@ -317,9 +317,6 @@ namespace Amazifier
 
         }
 
-        private bool bVerFlipped;
-        private bool bHorFlipped;
-
         private void BtnFlipVert_Click(object sender, RoutedEventArgs e)
         {
             // The slider goes back to 0 before each flip, so the flip never mixes with a partial
@@ -811,11 +808,9 @@ namespace Amazifier
             if (b_TouchupPremiumUsedInFree)
             {
                 bool? wants = Host.ShowMessage("Premium Color Selected", "Sorry, but the color you have chosen is reserved for our premium users. Why not purchase a premium subscription and get this color plus a whole lot more?", "Get Premium!", "No Thanks", null);
-                // Here the apply goes ahead after the upgrade dialog whatever its result; only "No
-                // Thanks" stops it.
-                if (wants.Value)
-                    Host.ShowUpgradeDialog(true);
-                else
+                // If the user declines or the upgrade does not succeed, nothing is applied and the
+                // panel stays open.
+                if (!wants.Value || !Host.ShowUpgradeDialog(true))
                     return;
             }
             PhotoEffect pe = TouchupControlPanel.DataContext as PhotoEffect;

@@ -31,6 +31,12 @@ namespace Amazifier
 
         void Instance_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
+            // The auto-login sets the premium values from a pool thread.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new PropertyChangedEventHandler(Instance_PropertyChanged), sender, e);
+                return;
+            }
             int days = WelnoTixConfig.Instance.PremiumDaysRemaining;
             if (days > 10000)
             {
@@ -81,7 +87,7 @@ namespace Amazifier
             }
 
             ErrorCodes code = (ErrorCodes)(byte)int.Parse(err);
-            if (code == ErrorCodes.InvalidUser)
+            if (code == ErrorCodes.InvalidUsername)
             {
                 return;
             }
@@ -174,12 +180,12 @@ namespace Amazifier
             string err = response.Headers["ERR_CODE"];
             ErrorCodes code = (ErrorCodes)(byte)int.Parse(err);
 
-            if (code != ErrorCodes.NoError)
+            if (code != ErrorCodes.Success)
             {
                 string msg = "";
-                if (code == ErrorCodes.InvalidUser)
+                if (code == ErrorCodes.InvalidUsername)
                     msg = "User Not Found.";
-                else if (code == ErrorCodes.InvalidPwd)
+                else if (code == ErrorCodes.PasswordDoesNotMatch)
                     msg = "Invalid Password.";
                 else
                     msg = "Error.";

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using WelnoTix.PhotoEffect;
-using WelnoTix.Gestures;
 using WelnoTix.Imaging;
 using System.Windows.Media;
 using System.Xml.Serialization;

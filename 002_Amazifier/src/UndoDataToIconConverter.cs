@@ -56,7 +56,8 @@ namespace Amazifier
                 try
                 {
                     // Unknown or null action names throw here and are caught, leaving icon null.
-                    icon = _Icons[ud.ActionName];
+                    // Photo effects are named "<effect> Photo Effect" and share one icon.
+                    icon = _Icons[ud.ActionName.EndsWith("Photo Effect") ? "Photo Effect" : ud.ActionName];
                 }
                 catch { }
                 if (icon == null)

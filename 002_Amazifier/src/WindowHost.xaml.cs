@@ -102,7 +102,7 @@ namespace Amazifier
         {
             if (IsPremium)
                 return true;
-            if (pa != null && pa.LicenseLevel == LicenseType.Free)
+            if (pa != null && pa.LicenseLevel == LicenseType.AvailableToAll)
                 return true;
             return ShowUpgradeDialog(false);
         }
@@ -146,8 +146,8 @@ namespace Amazifier
             m_AutoScrollMgr.Init();
 
             PhotoEditor.Init(); //Our initialize event
-            m_AutoScrollMgr.RegisterForAutoScroll(listRedoData, 20);
-            m_AutoScrollMgr.RegisterForAutoScroll(listUndoData, 20);
+            m_AutoScrollMgr.RegisterForAutoScroll(listRedoData, 20, false, 0);
+            m_AutoScrollMgr.RegisterForAutoScroll(listUndoData, 20, false, 0);
 
             FileBrowserCtrl.FBUserLoggedIn += new UserLoginCompletedDelegate(OnFBLoggedIn);
 
@@ -780,7 +780,9 @@ namespace Amazifier
             if (!CheckCurrentPhoto()) return;
             UIElement uie = null;
 
-            CollapseAllExcept(uie);
+            // No screen of this build hosts a feature, so the current screen stays.
+            if (uie != null)
+                CollapseAllExcept(uie);
         }
 
         private void SetToolbarButtonVisibility(Boolean state)
@@ -910,7 +912,7 @@ namespace Amazifier
 
         private void AboutBoxFeedbackBtn__Click(object sender, RoutedEventArgs e)
         {
-            FeedbackForm.Visibility = (FeedbackForm.Visibility == Visibility.Collapsed) ? Visibility.Visible : Visibility.Collapsed;
+            FeedbackForm.Visibility = (FeedbackForm.Visibility != Visibility.Visible) ? Visibility.Visible : Visibility.Collapsed;
         }
 
 
@@ -1101,7 +1103,7 @@ namespace Amazifier
                 if (ctrlPEC != null)
                 {
                     if (ctrlPEC.ZoomElement.IsMouseOver)
-                        ctrlPEC.CreateDroppedImageCanvas(path);
+                        ctrlPEC.CreateDroppedImageCanvas(path, null);
                     else
                     {
                         if (!CheckCurrentPhoto()) return;
