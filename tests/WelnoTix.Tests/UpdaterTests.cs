@@ -17,7 +17,10 @@ namespace WelnoTix.Tests
         internal static string LayOut(out string home, params string[] args)
         {
             home = Path.Combine(Path.GetTempPath(), "WelnoTix.Tests." + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(home);
+            // Error reports are off in this registry: no run here may reach the report server.
+            string appConfig = Path.Combine(home, ".mono", "registry", "CurrentUser", "software", "welnotix", "amazifier", "appconfig");
+            Directory.CreateDirectory(appConfig);
+            File.WriteAllText(Path.Combine(appConfig, "values.xml"), "<values><value name=\"SendErrors\" type=\"string\">False</value></values>");
             Run(home, "mono", "InstalledLayout.exe " + string.Join(" ", args));
             return Path.Combine(home, ".local", "share", "WelnoTix", "Amazifier") + Path.DirectorySeparatorChar;
         }
