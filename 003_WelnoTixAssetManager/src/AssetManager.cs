@@ -165,7 +165,8 @@ namespace WelnoTix.AssetManager
                 }
                 catch (Exception x)
                 {
-                    WelnoTixConfig.Instance.LogError(x, s_ListVersion);
+                    // LogError sends the report: off the UI thread.
+                    ThreadPool.QueueUserWorkItem(delegate { WelnoTixConfig.Instance.LogError(x, s_ListVersion); });
                 }
             }
 

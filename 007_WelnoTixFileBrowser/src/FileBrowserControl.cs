@@ -758,6 +758,7 @@ namespace WelnoTix.FileBrowser
 
         private void GotoOpenMode()
         {
+            b_SaveMode = false;
             this.btnAccept.Content = "Open";
             SaveOptionsGrid.Visibility = Visibility.Hidden;
             this.btnCreateNewOnlineFolder.Visibility = Visibility.Hidden;
@@ -818,7 +819,8 @@ namespace WelnoTix.FileBrowser
                 this.rbFileTypeJpg.Visibility = Visibility.Visible;
                 this.rbFileTypePng.Visibility = Visibility.Visible;
             }
-            SelectDesktop(null);
+            // The tree makes its items only at its next layout, so the Desktop is looked up after it.
+            Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new DispatcherOperationCallback(SelectDesktop), null);
         }
 
         private void GotoFacebook()

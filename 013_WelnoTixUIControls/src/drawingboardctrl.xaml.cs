@@ -797,6 +797,7 @@ namespace WelnoTix.UIControls
                         m_Surface.CopyPixels(
                             new Int32Rect(0, 0, m_Surface.PixelWidth, m_Surface.PixelHeight),
                             newSurface.Buffer, newSurface.BufferSize, newSurface.Stride);
+                        newSurface.Invalidate();
                     }
                     catch { }
                 }

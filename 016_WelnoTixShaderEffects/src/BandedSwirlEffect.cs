@@ -11,7 +11,7 @@ namespace WelnoTix.Shaders
 		public static readonly DependencyProperty AspectRatioProperty = Register("AspectRatio", typeof(double), typeof(BandedSwirlEffect), 1.0, 0);
 		public static readonly DependencyProperty BandsProperty = Register("Bands", typeof(double), typeof(BandedSwirlEffect), 10.0, 1);
 		public static readonly DependencyProperty CenterProperty = Register("Center", typeof(Point), typeof(BandedSwirlEffect), new Point(0.5, 0.5), 2);
-		public static readonly DependencyProperty StrengthProperty = Register("Strength", typeof(double), typeof(BandedSwirlEffect), 0.5, 3);
+		public static readonly DependencyProperty StrengthProperty = Register("Strength", typeof(double), typeof(BandedSwirlEffect), 0.0, 3);
 
 		public BandedSwirlEffect() : base("BandedSwirlEffect")
 		{

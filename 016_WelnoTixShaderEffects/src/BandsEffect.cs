@@ -9,7 +9,7 @@ namespace WelnoTix.Shaders
 	public class BandsEffect : ShaderEffectBase
 	{
 		public static readonly DependencyProperty BandDensityProperty = Register("BandDensity", typeof(double), typeof(BandsEffect), 75.0, 0);
-		public static readonly DependencyProperty BandIntensityProperty = Register("BandIntensity", typeof(double), typeof(BandsEffect), 0.25, 1);
+		public static readonly DependencyProperty BandIntensityProperty = Register("BandIntensity", typeof(double), typeof(BandsEffect), 0.0, 1);
 
 		public BandsEffect() : base("BandsEffect")
 		{

@@ -10,7 +10,7 @@ namespace WelnoTix.Shaders
 	{
 		public static readonly DependencyProperty BaseIntensityProperty = Register("BaseIntensity", typeof(double), typeof(BloomEffect), 0.5, 0);
 		public static readonly DependencyProperty BaseSaturationProperty = Register("BaseSaturation", typeof(double), typeof(BloomEffect), 0.5, 1);
-		public static readonly DependencyProperty BloomIntensityProperty = Register("BloomIntensity", typeof(double), typeof(BloomEffect), 0.5, 2);
+		public static readonly DependencyProperty BloomIntensityProperty = Register("BloomIntensity", typeof(double), typeof(BloomEffect), 0.0, 2);
 		public static readonly DependencyProperty BloomSaturationProperty = Register("BloomSaturation", typeof(double), typeof(BloomEffect), 0.5, 3);
 
 		public BloomEffect() : base("BloomEffect")

@@ -7,7 +7,7 @@ namespace WelnoTix.Shaders
 	/// </summary>
 	public class BrightExtractEffect : ShaderEffectBase
 	{
-		public static readonly DependencyProperty ThresholdProperty = Register("Threshold", typeof(double), typeof(BrightExtractEffect), 0.5, 0);
+		public static readonly DependencyProperty ThresholdProperty = Register("Threshold", typeof(double), typeof(BrightExtractEffect), 0.0, 0);
 
 		public BrightExtractEffect() : base("BrightExtractEffect")
 		{

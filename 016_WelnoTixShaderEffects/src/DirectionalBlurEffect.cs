@@ -9,7 +9,7 @@ namespace WelnoTix.Shaders
 	public class DirectionalBlurEffect : ShaderEffectBase
 	{
 		public static readonly DependencyProperty AngleProperty = Register("Angle", typeof(double), typeof(DirectionalBlurEffect), 0.0, 0);
-		public static readonly DependencyProperty BlurAmountProperty = Register("BlurAmount", typeof(double), typeof(DirectionalBlurEffect), 0.005, 1);
+		public static readonly DependencyProperty BlurAmountProperty = Register("BlurAmount", typeof(double), typeof(DirectionalBlurEffect), 0.0, 1);
 
 		public DirectionalBlurEffect() : base("DirectionalBlurEffect")
 		{

@@ -10,7 +10,7 @@ namespace WelnoTix.Shaders
 	public class FrostedGlassEffect : ShaderEffectBase
 	{
 		public static readonly DependencyProperty DxdyShiftProperty = Register("DxdyShift", typeof(Color), typeof(FrostedGlassEffect), Colors.Black, 0);
-		public static readonly DependencyProperty ShakeProperty = Register("Shake", typeof(double), typeof(FrostedGlassEffect), 10.0, 1);
+		public static readonly DependencyProperty ShakeProperty = Register("Shake", typeof(double), typeof(FrostedGlassEffect), 0.0, 1);
 		public static readonly DependencyProperty ImageSizeProperty = Register("ImageSize", typeof(Size), typeof(FrostedGlassEffect), new Size(0.5, 0.5), 2);
 
 		public FrostedGlassEffect() : base("FrostedGlassEffect")

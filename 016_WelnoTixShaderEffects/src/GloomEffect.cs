@@ -10,7 +10,7 @@ namespace WelnoTix.Shaders
 	{
 		public static readonly DependencyProperty BaseIntensityProperty = Register("BaseIntensity", typeof(double), typeof(GloomEffect), 0.5, 0);
 		public static readonly DependencyProperty BaseSaturationProperty = Register("BaseSaturation", typeof(double), typeof(GloomEffect), 0.5, 1);
-		public static readonly DependencyProperty GloomIntensityProperty = Register("GloomIntensity", typeof(double), typeof(GloomEffect), 0.5, 2);
+		public static readonly DependencyProperty GloomIntensityProperty = Register("GloomIntensity", typeof(double), typeof(GloomEffect), 0.0, 2);
 		public static readonly DependencyProperty GloomSaturationProperty = Register("GloomSaturation", typeof(double), typeof(GloomEffect), 0.5, 3);
 
 		public GloomEffect() : base("GloomEffect")

@@ -8,7 +8,7 @@ namespace WelnoTix.Shaders
 	/// </summary>
 	public class GrowablePoissonDiskEffect : ShaderEffectBase
 	{
-		public static readonly DependencyProperty DiskRadiusProperty = Register("DiskRadius", typeof(double), typeof(GrowablePoissonDiskEffect), 5.0, 0);
+		public static readonly DependencyProperty DiskRadiusProperty = Register("DiskRadius", typeof(double), typeof(GrowablePoissonDiskEffect), 0.0, 0);
 		public static readonly DependencyProperty InputSizeProperty = Register("InputSize", typeof(Size), typeof(GrowablePoissonDiskEffect), new Size(500, 500), 1);
 
 		public GrowablePoissonDiskEffect() : base("GrowablePoissonDiskEffect")

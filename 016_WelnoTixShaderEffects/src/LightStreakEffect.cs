@@ -12,7 +12,7 @@ namespace WelnoTix.Shaders
 		public static readonly DependencyProperty BrightThresholdProperty = Register("BrightThreshold", typeof(double), typeof(LightStreakEffect), 0.5, 1);
 		public static readonly DependencyProperty DirectionProperty = Register("Direction", typeof(Vector), typeof(LightStreakEffect), new Vector(1, 0), 2);
 		public static readonly DependencyProperty InputSizeProperty = Register("InputSize", typeof(Size), typeof(LightStreakEffect), new Size(500, 500), 3);
-		public static readonly DependencyProperty ScaleProperty = Register("Scale", typeof(double), typeof(LightStreakEffect), 0.5, 4);
+		public static readonly DependencyProperty ScaleProperty = Register("Scale", typeof(double), typeof(LightStreakEffect), 0.0, 4);
 
 		public LightStreakEffect() : base("LightStreakEffect")
 		{

@@ -11,7 +11,7 @@ namespace WelnoTix.Shaders
 		public static readonly DependencyProperty AspectRatioProperty = Register("AspectRatio", typeof(double), typeof(MagnifyEffect), 1.0, 0);
 		public static readonly DependencyProperty CenterProperty = Register("Center", typeof(Point), typeof(MagnifyEffect), new Point(0.5, 0.5), 1);
 		public static readonly DependencyProperty RadiusProperty = Register("Radius", typeof(double), typeof(MagnifyEffect), 0.25, 2);
-		public static readonly DependencyProperty MagnificationProperty = Register("Magnification", typeof(double), typeof(MagnifyEffect), 2.0, 3);
+		public static readonly DependencyProperty MagnificationProperty = Register("Magnification", typeof(double), typeof(MagnifyEffect), 1.0, 3);
 
 		public MagnifyEffect() : base("MagnifyEffect")
 		{

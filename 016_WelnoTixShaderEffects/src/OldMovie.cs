@@ -9,8 +9,8 @@ namespace WelnoTix.Shaders
 	public class OldMovie : ShaderEffectBase
 	{
 		public static readonly DependencyProperty FrameProperty = Register("Frame", typeof(double), typeof(OldMovie), 0.0, 0);
-		public static readonly DependencyProperty NoiseAmountProperty = Register("NoiseAmount", typeof(double), typeof(OldMovie), 0.5, 1);
-		public static readonly DependencyProperty ScratchAmountProperty = Register("ScratchAmount", typeof(double), typeof(OldMovie), 0.5, 2);
+		public static readonly DependencyProperty NoiseAmountProperty = Register("NoiseAmount", typeof(double), typeof(OldMovie), 0.0, 1);
+		public static readonly DependencyProperty ScratchAmountProperty = Register("ScratchAmount", typeof(double), typeof(OldMovie), 0.0, 2);
 
 		public OldMovie() : base("OldMovie")
 		{

@@ -9,7 +9,7 @@ namespace WelnoTix.Shaders
 	public class RippleEffect : ShaderEffectBase
 	{
 		public static readonly DependencyProperty CenterProperty = Register("Center", typeof(Point), typeof(RippleEffect), new Point(0.5, 0.5), 0);
-		public static readonly DependencyProperty AmplitudeProperty = Register("Amplitude", typeof(double), typeof(RippleEffect), 0.1, 1);
+		public static readonly DependencyProperty AmplitudeProperty = Register("Amplitude", typeof(double), typeof(RippleEffect), 0.0, 1);
 		public static readonly DependencyProperty FrequencyProperty = Register("Frequency", typeof(double), typeof(RippleEffect), 50.0, 2);
 		public static readonly DependencyProperty PhaseProperty = Register("Phase", typeof(double), typeof(RippleEffect), 0.0, 3);
 

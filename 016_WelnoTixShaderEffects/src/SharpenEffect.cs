@@ -7,7 +7,7 @@ namespace WelnoTix.Shaders
 	/// </summary>
 	public class SharpenEffect : ShaderEffectBase
 	{
-		public static readonly DependencyProperty AmountProperty = Register("Amount", typeof(double), typeof(SharpenEffect), 1.0, 0);
+		public static readonly DependencyProperty AmountProperty = Register("Amount", typeof(double), typeof(SharpenEffect), 0.0, 0);
 		public static readonly DependencyProperty InputSizeProperty = Register("InputSize", typeof(Size), typeof(SharpenEffect), new Size(500, 500), 1);
 
 		public SharpenEffect() : base("SharpenEffect")

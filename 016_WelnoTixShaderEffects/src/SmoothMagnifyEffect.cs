@@ -10,7 +10,7 @@ namespace WelnoTix.Shaders
 	{
 		public static readonly DependencyProperty CenterProperty = Register("Center", typeof(Point), typeof(SmoothMagnifyEffect), new Point(0.5, 0.5), 0);
 		public static readonly DependencyProperty InnerRadiusProperty = Register("InnerRadius", typeof(double), typeof(SmoothMagnifyEffect), 0.2, 1);
-		public static readonly DependencyProperty MagnificationProperty = Register("Magnification", typeof(double), typeof(SmoothMagnifyEffect), 2.0, 2);
+		public static readonly DependencyProperty MagnificationProperty = Register("Magnification", typeof(double), typeof(SmoothMagnifyEffect), 1.0, 2);
 		public static readonly DependencyProperty OuterRadiusProperty = Register("OuterRadius", typeof(double), typeof(SmoothMagnifyEffect), 0.4, 3);
 		public static readonly DependencyProperty AspectRatioProperty = Register("AspectRatio", typeof(double), typeof(SmoothMagnifyEffect), 1.0, 4);
 

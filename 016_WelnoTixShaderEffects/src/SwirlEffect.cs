@@ -10,7 +10,7 @@ namespace WelnoTix.Shaders
 	{
 		public static readonly DependencyProperty AspectRatioProperty = Register("AspectRatio", typeof(double), typeof(SwirlEffect), 1.0, 0);
 		public static readonly DependencyProperty CenterProperty = Register("Center", typeof(Point), typeof(SwirlEffect), new Point(0.5, 0.5), 1);
-		public static readonly DependencyProperty SpiralStrengthProperty = Register("SpiralStrength", typeof(double), typeof(SwirlEffect), 10.0, 2);
+		public static readonly DependencyProperty SpiralStrengthProperty = Register("SpiralStrength", typeof(double), typeof(SwirlEffect), 0.0, 2);
 
 		public SwirlEffect() : base("SwirlEffect")
 		{

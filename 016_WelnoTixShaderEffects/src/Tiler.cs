@@ -10,8 +10,8 @@ namespace WelnoTix.Shaders
 	{
 		public static readonly DependencyProperty HorizontalOffsetProperty = Register("HorizontalOffset", typeof(double), typeof(Tiler), 0.0, 0);
 		public static readonly DependencyProperty VerticalOffsetProperty = Register("VerticalOffset", typeof(double), typeof(Tiler), 0.0, 1);
-		public static readonly DependencyProperty VerticalTileCountProperty = Register("VerticalTileCount", typeof(double), typeof(Tiler), 2.0, 2);
-		public static readonly DependencyProperty HorizontalTileCountProperty = Register("HorizontalTileCount", typeof(double), typeof(Tiler), 2.0, 3);
+		public static readonly DependencyProperty VerticalTileCountProperty = Register("VerticalTileCount", typeof(double), typeof(Tiler), 1.0, 2);
+		public static readonly DependencyProperty HorizontalTileCountProperty = Register("HorizontalTileCount", typeof(double), typeof(Tiler), 1.0, 3);
 
 		public Tiler() : base("Tiler")
 		{

@@ -9,7 +9,7 @@ namespace WelnoTix.Shaders
 	public class ZoomBlurEffect : ShaderEffectBase
 	{
 		public static readonly DependencyProperty CenterProperty = Register("Center", typeof(Point), typeof(ZoomBlurEffect), new Point(0.5, 0.5), 0);
-		public static readonly DependencyProperty BlurAmountProperty = Register("BlurAmount", typeof(double), typeof(ZoomBlurEffect), 0.1, 1);
+		public static readonly DependencyProperty BlurAmountProperty = Register("BlurAmount", typeof(double), typeof(ZoomBlurEffect), 0.0, 1);
 
 		public ZoomBlurEffect() : base("ZoomBlurEffect")
 		{

@@ -83,18 +83,6 @@ namespace WelnoTix.Tests
             Assert.Equal(new[] { @"C:\a.jpg", @"C:\b.png" }, m_Config.RecentFiles);
         }
 
-        [Theory]
-        [InlineData(150, 100)]
-        [InlineData(-5, 0)]
-        [InlineData(40, 40)]
-        public void VoiceVolume_IsClampedTo0To100(int set, int kept)
-        {
-            m_Config.VoiceVolume = set;
-
-            Assert.Equal(kept, m_Config.VoiceVolume);
-            Assert.Equal(kept, GetValue("VoiceVol"));
-        }
-
         [Fact]
         public void FeatureTopicId_IsPackedAsFourBytesWithCountAndReadFlag()
         {

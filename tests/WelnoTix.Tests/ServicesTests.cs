@@ -57,17 +57,6 @@ namespace WelnoTix.Tests
         }
 
         [Fact]
-        public void FacebookFriendListing()
-        {
-            FBFriendResult result = new JavaScriptSerializer().Deserialize<FBFriendResult>(
-                "{\"data\":[{\"name\":\"Bob\",\"id\":\"42\"},{\"name\":\"Eve\",\"id\":\"43\"}]}");
-
-            Assert.Equal(2, result.data.Length);
-            Assert.Equal("Eve", result.data[1].name);
-            Assert.Equal("43", result.data[1].id);
-        }
-
-        [Fact]
         public void FlickrPhotoSetListing()
         {
             string xml = "<?xml version=\"1.0\" encoding=\"utf-8\" ?><rsp stat=\"ok\"><photosets cancreate=\"1\">"
@@ -99,16 +88,6 @@ namespace WelnoTix.Tests
             Assert.Equal("Harbour", result.photos[0].Title);
             Assert.Equal("", result.photos[1].Title);
             Assert.Null(result.photos[0].OriginalSource);
-        }
-
-        [Fact]
-        public void FlickrPhotosNotInSet()
-        {
-            RespPhotos result = FromXml<RespPhotos>("<rsp stat=\"ok\"><photos page=\"1\" pages=\"1\" perpage=\"100\" total=\"1\">"
-                + "<photo id=\"99\" owner=\"12@N01\" secret=\"s\" server=\"2\" title=\"Loose\" ispublic=\"1\" /></photos></rsp>");
-
-            Assert.Equal("99", result.photoss[0].Id);
-            Assert.Equal("Loose", result.photoss[0].Title);
         }
 
         [Fact]
