@@ -554,9 +554,10 @@ namespace Amazifier
 
         void RestorePixElementDelete(PixElementUndo ud)
         {
-            // Dropped images are rebuilt from their file on disk while it still exists. If it does
-            // not, the asset manager lookup is used, with the record's type, id and group.
-            if (ud.AssetType == PixAssetType.Unknown && File.Exists(ud.AssetID))
+            // Dropped images (no asset group) are rebuilt from their file on disk while it still
+            // exists. If it does not, the asset manager lookup is used, with the record's type, id
+            // and group.
+            if ((ud.AssetType == PixAssetType.Unknown || ud.AssetGroupName == null) && File.Exists(ud.AssetID))
                 CreateDroppedImageCanvas(ud.AssetID, ud.ElementId);
             else
             {

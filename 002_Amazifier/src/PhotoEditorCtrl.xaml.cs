@@ -123,7 +123,7 @@ namespace Amazifier
                     SizeImageToWindow(false);
                     break;
                 case "Fit Alternate":
-                    SizeImageToWindow(false);
+                    SizeImageToWindowAlt(false);
                     break;
                 case "Actual Size":
                     d = 1;
