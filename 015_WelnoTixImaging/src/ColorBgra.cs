@@ -119,22 +119,7 @@ namespace WelnoTix.Imaging
 		public void FromHSL(double h, double s, double l)
 		{
 			double c = (1 - Math.Abs(2 * l - 1)) * s;
-			double hp = ((h % 360 + 360) % 360) / 60;
-			double x = c * (1 - Math.Abs(hp % 2 - 1));
-			double m = l - c / 2;
-			double r = 0, g = 0, b = 0;
-			switch ((int)hp)
-			{
-				case 0: r = c; g = x; break;
-				case 1: r = x; g = c; break;
-				case 2: g = c; b = x; break;
-				case 3: g = x; b = c; break;
-				case 4: r = x; b = c; break;
-				default: r = c; b = x; break;
-			}
-			R = ImageUtils.ClampToByte((r + m) * 255);
-			G = ImageUtils.ClampToByte((g + m) * 255);
-			B = ImageUtils.ClampToByte((b + m) * 255);
+			ImageUtils.HueChromaToRgb(h, c, l - c / 2, out R, out G, out B);
 		}
 	}
 }

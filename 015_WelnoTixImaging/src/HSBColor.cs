@@ -1,4 +1,3 @@
-using System;
 using System.Windows.Media;
 
 namespace WelnoTix.Imaging
@@ -16,21 +15,9 @@ namespace WelnoTix.Imaging
 		public Color ToColor()
 		{
 			double c = B * S;
-			double hp = ((H % 360 + 360) % 360) / 60;
-			double x = c * (1 - Math.Abs(hp % 2 - 1));
-			double m = B - c;
-			double r = 0, g = 0, b = 0;
-			switch ((int)hp)
-			{
-				case 0: r = c; g = x; break;
-				case 1: r = x; g = c; break;
-				case 2: g = c; b = x; break;
-				case 3: g = x; b = c; break;
-				case 4: r = x; b = c; break;
-				default: r = c; b = x; break;
-			}
-			return Color.FromArgb(A, ImageUtils.ClampToByte((r + m) * 255),
-				ImageUtils.ClampToByte((g + m) * 255), ImageUtils.ClampToByte((b + m) * 255));
+			byte r, g, b;
+			ImageUtils.HueChromaToRgb(H, c, B - c, out r, out g, out b);
+			return Color.FromArgb(A, r, g, b);
 		}
 	}
 }
