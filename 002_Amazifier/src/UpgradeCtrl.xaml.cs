@@ -386,10 +386,6 @@ namespace Amazifier
 				WebResponse	rp = r.GetResponse();
 				string errCode = rp.Headers["ERR_CODE"];
 
-				// A reply without ERR_CODE is a success, as for every other reply.
-				if (string.IsNullOrEmpty(errCode))
-					errCode = "0";
-
 				if (!string.IsNullOrEmpty(errCode))
 				{
 					ErrorCodes ec = (ErrorCodes)(byte)int.Parse(errCode);

@@ -233,7 +233,6 @@ namespace WelnoTix.Printing
 
         private void SetAvailablePrinters()
         {
-            cmbPrinter.DisplayMemberPath = "FullName";
             PrintServer myPrintServer = new PrintServer();
             // Both local queues and connected network queues are listed.
             PrintQueueCollection myPrintQueues = myPrintServer.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections });
