@@ -44,7 +44,7 @@ namespace Amazifier
                 Point p = e.GetPosition(CustomCursorPlane);
                 // The custom cursor is centered on the pointer by offsetting it by half its size,
                 // and it is skipped while the ink sheet captures input.
-                ToolCursor.SlideTo(p.X - ToolCursor.Width / 2, p.Y - ToolCursor.Height / 2);
+                customCursor.SlideTo(p.X - ToolCursor.Width / 2, p.Y - ToolCursor.Height / 2);
             }
         }
 

@@ -111,8 +111,10 @@ namespace WelnoTix.PhotoEffects
         ShouldShow3rdsGridOverlay = 4,
         ShouldShowRuler = 8,
         ShouldSupportRectRegion = 16,
-        // Names the main program uses: painted (freehand) touch-ups, and effects with no overlay.
+        // Names the main program uses: painted (freehand) touch-ups, and the rectangle-region
+        // touch-ups whose result lives in a rectangle on the sticker canvas, which stays visible
+        // while the photo is rendered.
         RetouchFreehand = ShouldProvideBrushableOverlay,
-        StaticPhoto = None
+        StaticPhoto = ShouldSupportRectRegion
     }
 }

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Media;
 
 namespace WelnoTix.UIControls
 {
@@ -33,7 +32,6 @@ namespace WelnoTix.UIControls
             grid.Children.Add(m_Slider);
             grid.Children.Add(m_ValueText);
             this.Content = grid;
-            this.Foreground = Brushes.White;
             UpdateText();
         }
 
