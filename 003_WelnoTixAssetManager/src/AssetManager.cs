@@ -213,8 +213,8 @@ namespace WelnoTix.AssetManager
 
         /// <summary>
         /// Downloads the asset, or its low resolution version, on a worker thread. The asset's
-        /// ActionComplete is raised on that thread when the download has ended, also when it
-        /// failed (the asset's file is then still missing).
+        /// ActionComplete is raised on that thread when the file has arrived; a failed download
+        /// is logged and raises nothing, as the callers open the asset's file.
         /// </summary>
         public void DownloadAssetAsync(PixAsset pa, bool lowRes)
         {
@@ -260,7 +260,8 @@ namespace WelnoTix.AssetManager
             }
             catch (Exception x)
             {
-                WelnoTixConfig.Instance.LogError(x, s_ListVersion);
+                // LogError sends the report: off the UI thread.
+                ThreadPool.QueueUserWorkItem(delegate { WelnoTixConfig.Instance.LogError(x, s_ListVersion); });
                 try
                 {
                     if (Directory.Exists(dir))
@@ -625,13 +626,12 @@ namespace WelnoTix.AssetManager
             }
             catch (Exception x)
             {
-                WelnoTixConfig.Instance.LogError(x, s_ListVersion);
-            }
-            finally
-            {
                 pa.IsDownloading = false;
-                pa.SetDownloadComplete();
+                WelnoTixConfig.Instance.LogError(x, s_ListVersion);
+                return;
             }
+            pa.IsDownloading = false;
+            pa.SetDownloadComplete();
         }
 
         /// <summary>

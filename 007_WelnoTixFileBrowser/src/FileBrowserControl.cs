@@ -376,8 +376,9 @@ namespace WelnoTix.FileBrowser
                     newPhoto.SavePhoto(this.m_ImageSource);
                     newPhoto.GetLocalCopy();
 
-                    // Make this photo the opened photo
-                    this.m_OpenedPhoto = newPhoto;
+                    // Make this photo the opened photo; a save that failed (logged) leaves no
+                    // copy and hands on no photo, as a cancel does
+                    this.m_OpenedPhoto = File.Exists(newPhoto.LocalCopyFullPath) ? newPhoto : null;
                 }
                 else if (this.tvBrowsableItemTree.SelectedItem is FlickrPhotoSet)
                 {
@@ -576,7 +577,8 @@ namespace WelnoTix.FileBrowser
                     IPhoto newPhoto = contFolder.AddPhoto(p.LocalCopyFullPath, System.IO.Path.GetFileName(fileFullPath));
                     newPhoto.SavePhoto(bs);
                     newPhoto.GetLocalCopy();
-                    return newPhoto;
+                    // A save that failed (logged) leaves no copy and hands on no photo
+                    return File.Exists(newPhoto.LocalCopyFullPath) ? newPhoto : null;
                 }
 
                 return null;

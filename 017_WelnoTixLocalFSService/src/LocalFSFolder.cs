@@ -67,9 +67,21 @@ namespace WelnoTix.LocalFSService
             }
         }
 
+        /// <summary>
+        /// Null, with the error logged, where the folder can't be made: a name the file system
+        /// refuses, or a folder the user may not write.
+        /// </summary>
         public override IContainer AddContainer(string name)
         {
-            Directory.CreateDirectory(s_Path + name);
+            try
+            {
+                Directory.CreateDirectory(s_Path + name);
+            }
+            catch (Exception ex)
+            {
+                WelnoTixConfig.Instance.LogError(ex);
+                return null;
+            }
 
             LocalFSFolder folder = new LocalFSFolder(name, name, s_Path + name, this);
             lst_ChildContainers.Add(folder);

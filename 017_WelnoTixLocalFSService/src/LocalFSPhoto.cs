@@ -25,11 +25,20 @@ namespace WelnoTix.LocalFSService
         }
 
         /// <summary>
-        /// Copies the file into the cache at once, so the copy is ready when this returns.
+        /// Copies the file into the cache at once, so the copy is ready when this returns. A file
+        /// that can't be read is logged and leaves no copy.
         /// </summary>
         public override void GetLocalCopy()
         {
-            File.Copy(FullName, LocalCopyFullPath, true);
+            try
+            {
+                File.Copy(FullName, LocalCopyFullPath, true);
+            }
+            catch (Exception ex)
+            {
+                WelnoTixConfig.Instance.LogError(ex);
+                return;
+            }
             SetActionComplete();
         }
 
@@ -54,6 +63,8 @@ namespace WelnoTix.LocalFSService
 
         /// <summary>
         /// The format follows the file's extension: PNG, BMP or TIFF, and JPEG for any other.
+        /// A file that can't be written (a name the file system refuses, a folder the user may
+        /// not write) is logged.
         /// </summary>
         public override void SavePhoto(BitmapSource bs)
         {
@@ -73,9 +84,16 @@ namespace WelnoTix.LocalFSService
             }
             encoder.Frames.Add(BitmapFrame.Create(bs));
 
-            using (FileStream fs = File.Create(FullName))
+            try
             {
-                encoder.Save(fs);
+                using (FileStream fs = File.Create(FullName))
+                {
+                    encoder.Save(fs);
+                }
+            }
+            catch (Exception ex)
+            {
+                WelnoTixConfig.Instance.LogError(ex);
             }
         }
 
