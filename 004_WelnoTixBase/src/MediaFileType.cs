@@ -8,13 +8,11 @@ namespace WelnoTix.Base
     /// </summary>
     public class MediaFileType
     {
-        public readonly string Name;
         public readonly string Extensions;
         public readonly MetadataPaths MetadataPaths;
 
-        private MediaFileType(string name, string extensions)
+        private MediaFileType(string extensions)
         {
-            this.Name = name;
             this.Extensions = extensions;
             this.MetadataPaths = new MetadataPaths(this);
         }
@@ -25,13 +23,13 @@ namespace WelnoTix.Base
             switch (ext)
             {
                 case Defs.FILE_EXT_JPEG:
-                    return new MediaFileType(Defs.MEDIA_FILE_TYPE_NAME_JPEG, Defs.FILE_EXT_JPEG);
+                    return new MediaFileType(Defs.FILE_EXT_JPEG);
                 case Defs.FILE_EXT_PNG:
-                    return new MediaFileType(Defs.MEDIA_FILE_TYPE_NAME_PNG, Defs.FILE_EXT_PNG);
+                    return new MediaFileType(Defs.FILE_EXT_PNG);
                 case Defs.FILE_EXT_TIFF:
-                    return new MediaFileType(Defs.MEDIA_FILE_TYPE_NAME_TIF, Defs.FILE_EXT_TIFF);
+                    return new MediaFileType(Defs.FILE_EXT_TIFF);
                 default:
-                    return new MediaFileType(null, "");
+                    return new MediaFileType("");
             }
         }
     }

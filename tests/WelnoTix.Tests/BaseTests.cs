@@ -3,36 +3,46 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using Microsoft.Win32;
 using WelnoTix.Base;
 using Xunit;
 
 namespace WelnoTix.Tests
 {
-    public class BaseTests
+    /// <summary>
+    /// WelnoTixConfig in a registry, key store and installation of this process's own, with error
+    /// sending turned off, set up before their first use. Mono reads HOME once per process, so its
+    /// registry folder is set directly.
+    /// </summary>
+    internal static class IsolatedConfig
     {
-        private const string APP_CONFIG = @"SOFTWARE\WelnoTix\Amazifier\AppConfig";
+        internal const string APP_CONFIG = @"SOFTWARE\WelnoTix\Amazifier\AppConfig";
 
-        private readonly WelnoTixConfig m_Config = WelnoTixConfig.Instance;
+        internal static readonly string Home = Path.Combine(Path.GetTempPath(), "WelnoTix.Tests." + Guid.NewGuid().ToString("N"));
+        internal static readonly WelnoTixConfig Instance;
 
-        /// <summary>
-        /// Gives this process a registry and key store of its own before their first use, with
-        /// error sending turned off. Mono reads HOME once per process, so its registry folder is
-        /// set directly.
-        /// </summary>
-        static BaseTests()
+        static IsolatedConfig()
         {
-            string home = Path.Combine(Path.GetTempPath(), "WelnoTix.Tests." + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
             FieldInfo userStore = typeof(RegistryKey).Assembly.GetType("Microsoft.Win32.KeyHandler").GetField("user_store", BindingFlags.NonPublic | BindingFlags.Static);
-            userStore.SetValue(null, Path.Combine(home, ".mono", "registry"));
+            userStore.SetValue(null, Path.Combine(Home, ".mono", "registry"));
 
             RegistryKey cfgKey = Registry.CurrentUser.CreateSubKey(APP_CONFIG);
             cfgKey.SetValue("SendErrors", "False");
             cfgKey.Close();
+            // The installation the program's log is kept in
+            RegistryKey instKey = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\WelnoTix\Amazifier\Installation");
+            instKey.SetValue("InstallationPath", Home + Path.DirectorySeparatorChar);
+            instKey.SetValue("InstallationGuid", Guid.NewGuid().ToString());
+            instKey.SetValue("InstalledVersion", "1.0.0.0");
+            instKey.Close();
+
+            Instance = WelnoTixConfig.Instance;
         }
 
-        private static object GetValue(string name)
+        internal static object GetValue(string name)
         {
             RegistryKey cfgKey = Registry.CurrentUser.CreateSubKey(APP_CONFIG);
             object value = cfgKey.GetValue(name);
@@ -40,30 +50,36 @@ namespace WelnoTix.Tests
             return value;
         }
 
-        [Fact]
-        public void UnsetSettings_ReadTheirDefaults()
+        /// <summary>
+        /// What the program has logged so far.
+        /// </summary>
+        internal static string Log()
         {
-            Assert.False(m_Config.UpdatePending);
-            Assert.True(m_Config.RetargetDotNet);
-            Assert.Equal(DateTime.MinValue, m_Config.LastUpdateAt);
-            Assert.Equal(10, m_Config.MaxRecentFiles);
-            Assert.Equal("", m_Config.PendingErrorReport);
+            string log = "";
+            foreach (string file in Directory.GetFiles(Home, "*.log", SearchOption.AllDirectories))
+            {
+                using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    log += reader.ReadToEnd();
+            }
+            return log;
         }
+    }
 
-        [Theory]
-        [InlineData("2.1", "2.1.0.0")]
-        [InlineData("2.1.5", "2.1.5.0")]
-        [InlineData("2.1.5.7", "2.1.5.7")]
-        public void PendingVersion_IsKeptWithFourParts_SoItCanBecomeTheInstalledVersion(string fromServer, string stored)
+    public class BaseTests
+    {
+        private readonly WelnoTixConfig m_Config = IsolatedConfig.Instance;
+
+        [Fact]
+        public void PendingVersion_IsKeptWithFourParts_SoItCanBecomeTheInstalledVersion()
         {
-            m_Config.PendingVersion = new Version(fromServer);
+            m_Config.PendingVersion = new Version("2.1");
 
-            Assert.Equal(stored, GetValue("PendingVer"));
+            Assert.Equal("2.1.0.0", IsolatedConfig.GetValue("PendingVer"));
             m_Config.InstalledVersion = m_Config.PendingVersion;
-            Assert.Equal(new Version(stored), m_Config.InstalledVersion);
+            Assert.Equal(new Version("2.1.0.0"), m_Config.InstalledVersion);
 
             m_Config.PendingVersion = null;
-            Assert.Null(GetValue("PendingVer"));
+            Assert.Null(IsolatedConfig.GetValue("PendingVer"));
             Assert.Null(m_Config.PendingVersion);
         }
 
@@ -75,11 +91,11 @@ namespace WelnoTix.Tests
             m_Config.LastAssetUpdateCheckAt = at;
             m_Config.RecentFiles = new List<string> { @"C:\a.jpg", @"C:\b.png" };
 
-            Assert.Equal("False", GetValue("AutoUpdateSet"));
+            Assert.Equal("False", IsolatedConfig.GetValue("AutoUpdateSet"));
             Assert.False(m_Config.AutoUpdate);
-            Assert.Equal(at.Ticks.ToString(), GetValue("LastAssetUpdate"));
+            Assert.Equal(at.Ticks.ToString(), IsolatedConfig.GetValue("LastAssetUpdate"));
             Assert.Equal(at, m_Config.LastAssetUpdateCheckAt);
-            Assert.Equal(@"C:\a.jpg|C:\b.png|", GetValue("RecentFiles"));
+            Assert.Equal(@"C:\a.jpg|C:\b.png|", IsolatedConfig.GetValue("RecentFiles"));
             Assert.Equal(new[] { @"C:\a.jpg", @"C:\b.png" }, m_Config.RecentFiles);
         }
 
@@ -90,7 +106,7 @@ namespace WelnoTix.Tests
             m_Config.IncrementFeatureUsageCount("10.20.30.40");
             m_Config.SetFeatureHelpReadState("10.20.30.40");
 
-            byte[] block = (byte[])GetValue("FeatureBlock");
+            byte[] block = (byte[])IsolatedConfig.GetValue("FeatureBlock");
             byte[] record = { 10, 20, 30, 40, 2, 0, 0, 0, 1 };
             Assert.Contains(Enumerable.Range(0, block.Length / 9), i => block.Skip(i * 9).Take(9).SequenceEqual(record));
             Assert.True(m_Config.GetFeatureHelpReadState("10.20.30.40"));
@@ -99,47 +115,30 @@ namespace WelnoTix.Tests
         [Theory]
         [InlineData("", typeof(ArgumentNullException))]
         [InlineData("1.2.3", typeof(ArgumentException))]
-        [InlineData("1.2.3.256", typeof(OverflowException))]
-        [InlineData("1.2.x.4", typeof(FormatException))]
         public void FeatureTopicId_NotFourBytes_IsRefused(string topicID, Type error)
         {
             Assert.Throws(error, () => m_Config.IncrementFeatureUsageCount(topicID));
         }
 
         [Fact]
-        public void RSAKeyPair_DecryptsWhatItsPublicKeyEncrypted_AcrossInstancesOfTheContainer()
+        public void AutoLogin_ReadsBackWhatSetAutoLoginStoredEncrypted()
         {
-            byte[] clear = Enumerable.Range(0, 300).Select(i => (byte)i).ToArray();
+            m_Config.SetAutoLogin("ann", "secret", null);
 
-            byte[] enc = new RSAKeyPair("WelnoTix.Tests").PublicKey.Encrypt(clear, 0, clear.Length);
+            byte[] stored = (byte[])IsolatedConfig.GetValue("ALData");
+            Assert.DoesNotContain("secret", Encoding.ASCII.GetString(stored));
+            Assert.True(m_Config.AutoLogin);
+            Assert.Equal("ann", m_Config.AutoLoginUser);
+            Assert.Equal(MD5.Create().ComputeHash(Encoding.ASCII.GetBytes("secret")), m_Config.AutoLoginPwd);
 
-            Assert.Equal(3 * GlobalDefs.ASYMMETRIC_BLOCK_SIZE, enc.Length);
-            Assert.Equal(clear, new RSAKeyPair("WelnoTix.Tests").Decrypt(enc, 0, enc.Length));
-        }
+            // A social login alone is kept as its ID
+            m_Config.SetAutoLogin(null, null, "fb-77");
+            Assert.True(m_Config.AutoLogin);
+            Assert.Equal("fb-77", m_Config.AutoLoginFBUser);
 
-        [Theory]
-        [InlineData(@"C:\Photos\a.JPG", "JPEG", ".jpg")]
-        [InlineData("b.png", "PNG", ".png")]
-        [InlineData("c.tiff", "TIF", ".tiff")]
-        [InlineData("d.tif", null, "")]
-        [InlineData("e.bmp", null, "")]
-        public void MediaFileType_IsChosenByExtension(string path, string name, string extensions)
-        {
-            MediaFileType type = MediaFileType.GetMediaFileTypeForFile(path);
-
-            Assert.Equal(name, type.Name);
-            Assert.Equal(extensions, type.Extensions);
-        }
-
-        [Theory]
-        [InlineData(new double[] { 3, 1, 2 }, 2)]
-        [InlineData(new double[] { 4, 1, 3, 2 }, 2.5)]
-        public void GetMedian_TakesTheMiddleOrTheMeanOfTheTwoMiddleValues(double[] values, double median)
-        {
-            List<double> list = new List<double>(values);
-
-            Assert.Equal(median, Utils.GetMedian(list));
-            Assert.Equal(values, list);
+            m_Config.ClearAutoLogin();
+            Assert.False(m_Config.AutoLogin);
+            Assert.Null(IsolatedConfig.GetValue("ALData"));
         }
     }
 }

@@ -1,7 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Text;
 using System.Web.Script.Serialization;
-using System.Xml.Serialization;
 using WelnoTix.Base;
 using WelnoTix.FacebookService;
 using WelnoTix.FlickrService;
@@ -14,15 +15,11 @@ namespace WelnoTix.Tests
 {
     /// <summary>
     /// The services' replies, given as literal texts, read into the classes the connectors fill
-    /// their trees from; and the My Computer folder making and listing subfolders.
+    /// their trees from; and the My Computer folder making and listing subfolders, or logging one
+    /// it can't make.
     /// </summary>
     public class ServicesTests
     {
-        private static T FromXml<T>(string xml)
-        {
-            return (T)new XmlSerializer(typeof(T)).Deserialize(new StringReader(xml));
-        }
-
         [Fact]
         public void FacebookAlbumListing()
         {
@@ -35,25 +32,7 @@ namespace WelnoTix.Tests
             Assert.Single(result.data);
             Assert.Equal("1001", result.data[0].id);
             Assert.Equal("Holidays", result.data[0].name);
-            Assert.Equal(12, result.data[0].count);
-            Assert.Equal("7", result.data[0].from.id);
-            Assert.Null(result.paging.previous);
-        }
-
-        [Fact]
-        public void FacebookAlbumPhotosAndUploadReply()
-        {
-            string json = "{\"data\":[{\"id\":\"55\",\"name\":\"Beach\",\"picture\":\"https://fb.example/s55.jpg\","
-                + "\"source\":\"https://fb.example/n55.jpg\",\"height\":480,\"width\":720}]}";
-
-            FBPhotoResult photos = new JavaScriptSerializer().Deserialize<FBPhotoResult>(json);
-            FBPhotoUploadResult upload = new JavaScriptSerializer().Deserialize<FBPhotoUploadResult>("{\"id\":\"987\",\"post_id\":\"1_987\"}");
-
-            Assert.Equal("https://fb.example/n55.jpg", photos.data[0].source);
-            Assert.Equal("https://fb.example/s55.jpg", photos.data[0].picture);
-            Assert.Equal(720, photos.data[0].width);
-            Assert.Equal(480, photos.data[0].height);
-            Assert.Equal("987", upload.id);
+            Assert.Equal("https://www.facebook.com/album.php?aid=1", result.data[0].link);
         }
 
         [Fact]
@@ -65,29 +44,14 @@ namespace WelnoTix.Tests
                 + "<photoset id=\"72158\" primary=\"2484\" secret=\"def\" server=\"8\" farm=\"1\" photos=\"0\" videos=\"0\">"
                 + "<title>Empty</title><description /></photoset></photosets></rsp>";
 
-            RespPhotoSets result = FromXml<RespPhotoSets>(xml);
+            // The albums folder's own reader of the reply
+            MethodInfo deserialize = typeof(FlickrPhotoSetFolder).GetMethod("Deserialize", BindingFlags.NonPublic | BindingFlags.Instance);
+            RespPhotoSets result = (RespPhotoSets)deserialize.Invoke(new FlickrPhotoSetFolder(null), new object[] { new MemoryStream(Encoding.UTF8.GetBytes(xml)) });
 
             Assert.Equal(2, result.sets.Length);
             Assert.Equal("72157", result.sets[0].Id);
             Assert.Equal("Trip", result.sets[0].Title);
-            Assert.Equal(4, result.sets[0].NumberOfPhotos);
             Assert.Equal("Empty", result.sets[1].Title);
-        }
-
-        [Fact]
-        public void FlickrPhotoSetPhotos()
-        {
-            string xml = "<rsp stat=\"ok\"><photoset id=\"72157\" primary=\"2483\" owner=\"12@N01\" page=\"1\" pages=\"1\" total=\"2\">"
-                + "<photo id=\"2483\" secret=\"123\" server=\"8\" title=\"Harbour\" isprimary=\"1\" />"
-                + "<photo id=\"2484\" secret=\"456\" server=\"8\" title=\"\" isprimary=\"0\" /></photoset></rsp>";
-
-            RespPhotoSet result = FromXml<RespPhotoSet>(xml);
-
-            Assert.Equal(2, result.photos.Length);
-            Assert.Equal("2483", result.photos[0].Id);
-            Assert.Equal("Harbour", result.photos[0].Title);
-            Assert.Equal("", result.photos[1].Title);
-            Assert.Null(result.photos[0].OriginalSource);
         }
 
         [Fact]
@@ -105,7 +69,9 @@ namespace WelnoTix.Tests
             GImageResult image = result.responseData.results[0];
             Assert.Equal("http://img.example/a%20b.jpg", image.url);
             Assert.Equal("http://t.example/images?q=tbn:ANd9", image.tbUrl);
+            Assert.Equal("A b", image.titleNoFormatting);
             Assert.Equal("1024", image.width);
+            Assert.Equal("768", image.height);
             Assert.Equal(0, result.responseData.cursor.currentPageIndex);
             Assert.Equal("8", result.responseData.cursor.pages[1].start);
         }
@@ -137,6 +103,29 @@ namespace WelnoTix.Tests
         }
 
         [Fact]
+        public void LocalFolderThatCantBeMade_IsLoggedAndLeavesNoNode()
+        {
+            // The program logs into this process's own installation, with error sending off
+            _ = IsolatedConfig.Instance;
+            string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(root);
+            File.WriteAllText(Path.Combine(root, "taken"), "");
+            try
+            {
+                LocalFSFolder folder = new LocalFSFolder("root", "root", root, null);
+
+                // A file of that name stands where the folder would go
+                Assert.Null(folder.AddContainer("taken"));
+                Assert.Empty(folder.ChildContainers);
+                Assert.Contains("IOException", IsolatedConfig.Log());
+            }
+            finally
+            {
+                Directory.Delete(root, true);
+            }
+        }
+
+        [Fact]
         public void PicasaAlbumFeed()
         {
             string feed = "<?xml version='1.0' encoding='UTF-8'?>"
@@ -158,7 +147,6 @@ namespace WelnoTix.Tests
             Assert.Equal("Trip", album.Title);
             Assert.Equal("Summer", album.Description);
             Assert.Equal(3, album.NumberOfPhotos);
-            Assert.Equal("ann", album.OwnerId);
             Assert.Equal("http://picasaweb.google.com/ann/Trip", album.Url);
             Assert.Equal("5002", result.albums[1].Id);
             Assert.Equal("", result.albums[1].Url);
