@@ -626,11 +626,13 @@ namespace WelnoTix.AssetManager
             }
             catch (Exception x)
             {
-                pa.IsDownloading = false;
                 WelnoTixConfig.Instance.LogError(x, s_ListVersion);
                 return;
             }
-            pa.IsDownloading = false;
+            finally
+            {
+                pa.IsDownloading = false;
+            }
             pa.SetDownloadComplete();
         }
 
