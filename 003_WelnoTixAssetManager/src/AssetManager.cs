@@ -627,6 +627,9 @@ namespace WelnoTix.AssetManager
             catch (Exception x)
             {
                 WelnoTixConfig.Instance.LogError(x, s_ListVersion);
+                // The caller's completion handlers go with the failed download, so a retry adds
+                // its own and a later success runs each job once.
+                pa.CancelAction();
                 return;
             }
             finally

@@ -11,6 +11,8 @@ namespace WelnoTix.LocalFSService
     /// </summary>
     public class LocalFSPhoto : PhotoBase
     {
+        private bool b_SaveFailed = false;
+
         public override string ThumbnailFullPath
         {
             get { return FullName; }
@@ -26,10 +28,13 @@ namespace WelnoTix.LocalFSService
 
         /// <summary>
         /// Copies the file into the cache at once, so the copy is ready when this returns. A file
-        /// that can't be read is logged and leaves no copy.
+        /// that can't be read is logged and leaves no copy, as does one whose last save failed:
+        /// the file doesn't hold the photo that was to be saved.
         /// </summary>
         public override void GetLocalCopy()
         {
+            if (b_SaveFailed)
+                return;
             try
             {
                 File.Copy(FullName, LocalCopyFullPath, true);
@@ -90,9 +95,11 @@ namespace WelnoTix.LocalFSService
                 {
                     encoder.Save(fs);
                 }
+                b_SaveFailed = false;
             }
             catch (Exception ex)
             {
+                b_SaveFailed = true;
                 WelnoTixConfig.Instance.LogError(ex);
             }
         }
