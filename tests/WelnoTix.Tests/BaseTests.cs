@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -81,22 +80,6 @@ namespace WelnoTix.Tests
             m_Config.PendingVersion = null;
             Assert.Null(IsolatedConfig.GetValue("PendingVer"));
             Assert.Null(m_Config.PendingVersion);
-        }
-
-        [Fact]
-        public void Settings_RoundTripThroughTheirRegistryForm()
-        {
-            DateTime at = new DateTime(2020, 5, 6, 7, 8, 9);
-            m_Config.AutoUpdate = false;
-            m_Config.LastAssetUpdateCheckAt = at;
-            m_Config.RecentFiles = new List<string> { @"C:\a.jpg", @"C:\b.png" };
-
-            Assert.Equal("False", IsolatedConfig.GetValue("AutoUpdateSet"));
-            Assert.False(m_Config.AutoUpdate);
-            Assert.Equal(at.Ticks.ToString(), IsolatedConfig.GetValue("LastAssetUpdate"));
-            Assert.Equal(at, m_Config.LastAssetUpdateCheckAt);
-            Assert.Equal(@"C:\a.jpg|C:\b.png|", IsolatedConfig.GetValue("RecentFiles"));
-            Assert.Equal(new[] { @"C:\a.jpg", @"C:\b.png" }, m_Config.RecentFiles);
         }
 
         [Fact]

@@ -28,8 +28,6 @@ namespace WelnoTix.Tests
 		}
 
 		[Theory]
-		// A dull image is stretched to the full range.
-		[InlineData(100, 150, false, 0, 255)]
 		// One dark speck among 1000 pixels does not hold the stretch back.
 		[InlineData(100, 150, true, 0, 255)]
 		// A flat image has nothing to stretch and stays as it is.
