@@ -481,11 +481,13 @@ namespace Amazifier
                 while (bytesRead < bytesLeft)
                 {
                     Int32 thisIter = strm.Read(readBuff, bytesRead, bytesLeft - bytesRead);
+                    if (thisIter <= 0)
+                        throw new IOException("Connection closed before all data was received.");
                     bytesRead += thisIter;
                 }
                 strm.Close();
               
-                newAppRelPath = WelnoTixConfig.Instance.InstallationPath + fName;
+                newAppRelPath = WelnoTixConfig.Instance.InstallationPath + Path.GetFileName(fName);
                 FileStream fStrm = File.Create(newAppRelPath);
                 try
                 {
@@ -531,6 +533,8 @@ namespace Amazifier
                 while (readLen < length)
                 {
                     Int32 thisIter = rStrm.Read(b, readLen, length - readLen);
+                    if (thisIter <= 0)
+                        throw new IOException("Connection closed before all data was received.");
                      readLen += thisIter;
                 }
                 rStrm.Close();
@@ -610,6 +614,8 @@ namespace Amazifier
                 while (bytesRead < bytesLeft)
                 {
                     Int32 thisIter = strm.Read(readBuff, bytesRead, bytesLeft - bytesRead);
+                    if (thisIter <= 0)
+                        throw new IOException("Connection closed before all data was received.");
                     bytesRead += thisIter; 
                 }
                 strm.Close();
