@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.IO;
 using System.Windows.Markup;
+using System.Xml;
 using WelnoTix.AssetManager;
 using WelnoTix.Base;
 
@@ -15,6 +16,46 @@ namespace Amazifier.Controls
     {
         private HelpPanel m_HlpPnl;
         private string s_CurrentTopicID = "";
+        private const string PresentationNs = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
+        private const string XamlNs = "http://schemas.microsoft.com/winfx/2006/xaml";
+
+        private static bool IsSafeHelpXaml(Stream s)
+        {
+            XmlReaderSettings settings = new XmlReaderSettings();
+            settings.DtdProcessing = DtdProcessing.Prohibit;
+            settings.XmlResolver = null;
+            using (XmlReader r = XmlReader.Create(s, settings))
+            {
+                while (r.Read())
+                {
+                    if (r.NodeType != XmlNodeType.Element)
+                        continue;
+                    if (r.NamespaceURI == XamlNs)
+                    {
+                        if (r.LocalName != "Null" && r.LocalName != "Type" && r.LocalName != "Static" && r.LocalName != "Array")
+                            return false;
+                    }
+                    else if (r.NamespaceURI != PresentationNs || r.LocalName.StartsWith("ObjectDataProvider"))
+                        return false;
+                    while (r.MoveToNextAttribute())
+                    {
+                        if (r.Prefix == "xmlns" || r.Name == "xmlns")
+                        {
+                            if (r.Value != PresentationNs && r.Value != XamlNs)
+                                return false;
+                        }
+                        else if (r.NamespaceURI == XamlNs)
+                        {
+                            if (r.LocalName != "Name" && r.LocalName != "Key" && r.LocalName != "Uid" && r.LocalName != "Shared")
+                                return false;
+                        }
+                        else if (r.NamespaceURI.Length != 0 && r.NamespaceURI != PresentationNs && r.NamespaceURI != "http://www.w3.org/XML/1998/namespace")
+                            return false;
+                    }
+                }
+            }
+            return true;
+        }
         public HelpDisplayCtrl()
         {
             InitializeComponent();
@@ -72,6 +113,9 @@ namespace Amazifier.Controls
                 FrameworkElement xaml = null;
                 using (FileStream fs = File.OpenRead(m_HlpPnl.HelpXaml))
                 {
+                    if (!IsSafeHelpXaml(fs))
+                        return;
+                    fs.Position = 0;
                     ParserContext sc = new ParserContext();
                     sc.BaseUri = new Uri(Path.GetDirectoryName(m_HlpPnl.HelpXaml) + "/");
                     xaml = XamlReader.Load(fs, sc) as FrameworkElement;
