@@ -198,8 +198,10 @@ namespace Amazifier
 				}
 			}
 
-			WebResponse resp = req.GetResponse() as WebResponse;
-			string s_message_id = resp.Headers["ERR_CODE"];
+			using (WebResponse resp = req.GetResponse())
+			{
+				string s_message_id = resp.Headers["ERR_CODE"];
+			}
 
 			// The control's properties belong to the UI thread, so hiding the progress panel is
 			// marshalled through the Dispatcher.
