@@ -25,13 +25,26 @@ namespace Amazifier
             request.Headers.Add("NAME", AboutBox_FeedbackName.Text);
             request.Headers.Add("EMAIL", AboutBox_FeedbackEmail.Text);
             request.Headers.Add("INST_ID", WelnoTixConfig.Instance.InstallationGuid.ToString());
-            using (StreamWriter writer = new StreamWriter(request.GetRequestStream()))
+            try
             {
-                writer.Write(AboutBox_FeedbackMsg.Text);
-            }
+                using (StreamWriter writer = new StreamWriter(request.GetRequestStream()))
+                {
+                    writer.Write(AboutBox_FeedbackMsg.Text);
+                }
 
-            WebResponse response = request.GetResponse();
-            response.Close();
+                WebResponse response = request.GetResponse();
+                response.Close();
+            }
+            catch (WebException ex)
+            {
+                MessageBox.Show("Unable to send feedback: " + ex.Message);
+                return;
+            }
+            catch (IOException ex)
+            {
+                MessageBox.Show("Unable to send feedback: " + ex.Message);
+                return;
+            }
 
             if (FinishedFeedback != null)
                 FinishedFeedback(this, null);
