@@ -645,10 +645,10 @@ namespace Amazifier
             UndoData ud = m_RedoStack.First();
             m_RedoStack.RemoveAt(0);
 
-            // Action is not copied to urd, so the undo entry pushed back carries the default
-            // ActionType.
+            // Action is copied to urd, so the undo entry pushed back restores the same way.
             UndoData urd = new UndoData();
             urd.ActionName = ud.ActionName;
+            urd.Action = ud.Action;
             urd.Description = ud.Description;
             switch (ud.Action)
             {
@@ -673,6 +673,9 @@ namespace Amazifier
                     urd.FileName = SaveUndoFile(bs);
                     FileInfo fi = new FileInfo(urd.FileName);
                     ud.UndoFileSize = fi.Length;
+                    urd.Width = ud.Width;
+                    urd.Height = ud.Height;
+                    urd.StartingPoint = ud.StartingPoint;
                     break;
 
                 // PixElement redo entries are handled by RedoPixElement; here the entry is popped
