@@ -970,7 +970,7 @@ namespace Amazifier
             // Starts at the fit-to-view zoom; the guard keeps the 0.01 lower limit of ZoomScale
             // from throwing on a zero viewport.
             if (MinZoomRatio > 0.0)
-                ZoomScale = MinZoomRatio;
+                ZoomScale = Math.Max(MinZoomRatio, .01);
 
 
             InkSheet.RegisterCustomCursor(ToolCursor);
