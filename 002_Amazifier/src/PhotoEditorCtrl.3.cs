@@ -484,9 +484,9 @@ namespace Amazifier
                     SetTouchupEffectColor(new LinearGradientBrush(cBtm, cTop, 90.0));
                 }
             }
-            else if (s.Contains("DESAT"))
+            else if (s.Contains("desat"))
             {
-                int desat = s.IndexOf("DESAT");
+                int desat = s.IndexOf("desat");
                 var desatStr = String.Empty;
 
                 if (desat > 0)
