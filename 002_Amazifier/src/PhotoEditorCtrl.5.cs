@@ -200,6 +200,7 @@ namespace Amazifier
         {
             if (e.Key == Key.Return)
             {
+                if (!CheckOpenPhoto()) { return; }
                 string txt = this.TextBoxOnlineSearch.Text;
                 this.TextBoxOnlineSearch.Text = "";
                 Host.PhotoWebSearch(txt);
