@@ -69,12 +69,21 @@ namespace Amazifier
             request.Method = "POST";
             request.Headers.Add("PREMIUM_USER", WelnoTixConfig.Instance.PremiumUser);
             request.Headers.Add("TITLE", tbIssueTitle.Text);
-            using (StreamWriter writer = new StreamWriter(request.GetRequestStream()))
+            WebResponse response;
+            try
             {
-                writer.Write(tbIssueDesc.Text);
-            }
+                using (StreamWriter writer = new StreamWriter(request.GetRequestStream()))
+                {
+                    writer.Write(tbIssueDesc.Text);
+                }
 
-            WebResponse response = request.GetResponse();
+                response = request.GetResponse();
+            }
+            catch (WebException ex)
+            {
+                m_Host.ShowMessage("Error", ex.Message, null, null, "Ok");
+                return;
+            }
             string err = response.Headers["ERR_CODE"];
 
             if (string.IsNullOrEmpty(err) == true)
@@ -170,13 +179,22 @@ namespace Amazifier
             Buffer.BlockCopy(encryptedNewPwd, 0, buf, 8 + oldLength, newLength);
 
             request.ContentLength = buf.Length;
-            using (Stream writer = request.GetRequestStream())
+            WebResponse response;
+            try
             {
-                writer.Write(buf, 0, buf.Length);
-                writer.Close();
-            }
+                using (Stream writer = request.GetRequestStream())
+                {
+                    writer.Write(buf, 0, buf.Length);
+                    writer.Close();
+                }
 
-            WebResponse response = request.GetResponse();
+                response = request.GetResponse();
+            }
+            catch (WebException ex)
+            {
+                m_Host.ShowMessage("Error", ex.Message, null, null, "Ok");
+                return;
+            }
             string err = response.Headers["ERR_CODE"];
             ErrorCodes code = (ErrorCodes)(byte)int.Parse(err);
 
