@@ -329,7 +329,10 @@ namespace WelnoTix.AssetManager
                 XmlNodeList elements = xd.GetElementsByTagName("ASSET");
                 if (elements != null && elements.Count == 1)
                 {
-                    LoadInfo(elements[0] as XmlElement, groupName, assetType, Path.GetDirectoryName(path));
+                    string dir = Path.GetDirectoryName(path);
+                    if (dir.Length > 0 && !dir.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                        dir += Path.DirectorySeparatorChar;
+                    LoadInfo(elements[0] as XmlElement, groupName, assetType, dir);
                 }
             }
             else
