@@ -28,6 +28,7 @@ namespace WelnoTix.Base {
                 topicBytes[n++] = Byte.Parse(s);
             }
             i_TopicNo = BitConverter.ToUInt32(topicBytes, 0);
+            s_TopicID = topicID;
         }
 
         internal FeatureStatInfo(uint TopicNo) {
