@@ -123,7 +123,7 @@ public abstract class Item : IItem
                 string fullpath = this.ThumbnailFullPath;
                 // This check rejects a directory before the IsDir test below, which never sees
                 // one.
-                if (System.IO.File.Exists(fullpath))
+                if (System.IO.File.Exists(fullpath) || (!string.IsNullOrEmpty(fullpath) && fullpath.StartsWith("http", StringComparison.OrdinalIgnoreCase)))
                 {
                     
                     short 
