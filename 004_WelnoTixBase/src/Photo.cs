@@ -81,9 +81,9 @@ namespace WelnoTix.Base
                 int i = 0;
                 foreach (string s in this.PhotoPeople)
                 {
-                    // Keeps only the text after the first '.', e.g. "12.Anna" becomes "Anna"; with
-                    // no '.', IndexOf gives -1, so the whole string is kept.
-                    temp = s.Substring(s.IndexOf('.') + 1);
+                    // Drops a leading number and '.', e.g. "12.Anna" becomes "Anna"; any other
+                    // entry, such as "J. Smith", is kept whole.
+                    temp = StripIndexPrefix(s);
                     newlst[i] = temp;
                     i++;
                 }
@@ -99,9 +99,9 @@ namespace WelnoTix.Base
                 int i = 0;
                 foreach (string s in this.PhotoAuthors)
                 {
-                    // Same rule as for people: the text after the first '.', or the whole entry
-                    // when there is no dot.
-                    temp = s.Substring(s.IndexOf('.') + 1);
+                    // Same rule as for people: a leading number and '.' is dropped, otherwise
+                    // the whole entry is kept.
+                    temp = StripIndexPrefix(s);
                     newlst[i] = temp;
                     i++;
                 }
@@ -118,18 +118,33 @@ namespace WelnoTix.Base
                 foreach (string s in this.PhotoKeywords)
                 {
                     // Same rule for keywords: "3.beach" becomes "beach".
-                    temp = s.Substring(s.IndexOf('.') + 1);
+                    temp = StripIndexPrefix(s);
                     newlst[i] = temp;
                     i++;
                 }
                 this.Keywords = newlst;
             }
         }
+        private static string StripIndexPrefix(string s)
+        {
+            int dot = s.IndexOf('.');
+            if (dot <= 0)
+                return s;
+            for (int j = 0; j < dot; j++)
+            {
+                if (!char.IsDigit(s[j]))
+                    return s;
+            }
+            return s.Substring(dot + 1);
+        }
         /// <summary>
-        /// Appends without clearing first, so calling this twice duplicates every name and keyword.
+        /// Clears the editable lists and reloads them from the info.
         /// </summary>
         public override void Refresh()
         {
+            m_People.Clear();
+            m_Authors.Clear();
+            m_Keywords.Clear();
             if (Info.People != null)
             {
                 foreach (string name in Info.People)
