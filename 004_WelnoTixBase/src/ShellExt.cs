@@ -8,8 +8,8 @@ namespace WelnoTix.Base
         #region Fields
 
         /// <summary>
-        /// Commands run this assembly's file path followed by a switch. The path is not quoted, so
-        /// a path with spaces splits into separate arguments.
+        /// Commands run this assembly's file path, quoted, followed by a switch and the quoted
+        /// path of the selected item.
         /// </summary>
         string s_ApplicationPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
 
@@ -163,9 +163,8 @@ namespace WelnoTix.Base
             RegistryKey regKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath, true);
             RegistryKey subKey1 = null;
 
-            // Verb subkeys are pre-created only when the shell key itself is missing. If the key
-            // already exists without these verbs, the OpenSubKey calls below return null and
-            // SetValue throws, which makes RegisterContextMenuItems return false.
+            // Verb subkeys are pre-created only when the shell key itself is missing. The command
+            // keys below are created if absent, so the verbs are written either way.
             if (regKey == null)
             {
                 subKey1 = Registry.CurrentUser.CreateSubKey(s_RegistryPath);
@@ -178,34 +177,34 @@ namespace WelnoTix.Base
             else
                 regKey.Close();
 
-            RegistryKey viewCmdKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath + "\\View in WelnoTix\\command", true);
+            RegistryKey viewCmdKey = Registry.CurrentUser.CreateSubKey(s_RegistryPath + "\\View in WelnoTix\\command");
             // The empty name sets the key's default value, which the shell reads as the command
             // line.
-            viewCmdKey.SetValue("", s_ApplicationPath + " -view");
+            viewCmdKey.SetValue("", "\"" + s_ApplicationPath + "\" -view \"%1\"");
             viewCmdKey.Close();
 
             RegistryKey viewIconKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath + "\\View in WelnoTix", true);
             viewIconKey.SetValue("Icon", s_IconPath);
             viewIconKey.Close();
 
-            RegistryKey editCmdKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath + "\\Edit with WelnoTix\\command", true);
-            editCmdKey.SetValue("", s_ApplicationPath + " -edit");
+            RegistryKey editCmdKey = Registry.CurrentUser.CreateSubKey(s_RegistryPath + "\\Edit with WelnoTix\\command");
+            editCmdKey.SetValue("", "\"" + s_ApplicationPath + "\" -edit \"%1\"");
             editCmdKey.Close();
 
             RegistryKey editIconKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath + "\\Edit with WelnoTix", true);
             editIconKey.SetValue("Icon", s_IconPath);
             editIconKey.Close();
 
-            RegistryKey printCmdKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath + "\\Print with WelnoTix\\command", true);
-            printCmdKey.SetValue("", s_ApplicationPath + " -print");
+            RegistryKey printCmdKey = Registry.CurrentUser.CreateSubKey(s_RegistryPath + "\\Print with WelnoTix\\command");
+            printCmdKey.SetValue("", "\"" + s_ApplicationPath + "\" -print \"%1\"");
             printCmdKey.Close();
 
             RegistryKey printIconKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath + "\\Print with WelnoTix", true);
             printIconKey.SetValue("Icon", s_IconPath);
             printIconKey.Close();
 
-            RegistryKey shareCmdKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath + "\\Share with WelnoTix\\command", true);
-            shareCmdKey.SetValue("", s_ApplicationPath + " -share");
+            RegistryKey shareCmdKey = Registry.CurrentUser.CreateSubKey(s_RegistryPath + "\\Share with WelnoTix\\command");
+            shareCmdKey.SetValue("", "\"" + s_ApplicationPath + "\" -share \"%1\"");
             shareCmdKey.Close();
 
             RegistryKey shareIconKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath + "\\Share with WelnoTix", true);
@@ -232,32 +231,32 @@ namespace WelnoTix.Base
             else
                 regKey.Close();
 
-            RegistryKey playCmdKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath + "\\Play in WelnoTix\\command", true);
-            playCmdKey.SetValue("", s_ApplicationPath + " -play");
+            RegistryKey playCmdKey = Registry.CurrentUser.CreateSubKey(s_RegistryPath + "\\Play in WelnoTix\\command");
+            playCmdKey.SetValue("", "\"" + s_ApplicationPath + "\" -play \"%1\"");
             playCmdKey.Close();
 
             RegistryKey playIconKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath + "\\Play in WelnoTix", true);
             playIconKey.SetValue("Icon", s_IconPath);
             playIconKey.Close();
 
-            RegistryKey addNPCmdKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath + "\\Add to WelnoTix Now Playing\\command", true);
-            addNPCmdKey.SetValue("", s_ApplicationPath + " -add");
+            RegistryKey addNPCmdKey = Registry.CurrentUser.CreateSubKey(s_RegistryPath + "\\Add to WelnoTix Now Playing\\command");
+            addNPCmdKey.SetValue("", "\"" + s_ApplicationPath + "\" -add \"%1\"");
             addNPCmdKey.Close();
 
             RegistryKey addnpIconKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath + "\\Add to WelnoTix Now Playing", true);
             addnpIconKey.SetValue("Icon", s_IconPath);
             addnpIconKey.Close();
 
-            RegistryKey editCmdKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath + "\\Edit with WelnoTix\\command", true);
-            editCmdKey.SetValue("", s_ApplicationPath + " -edit");
+            RegistryKey editCmdKey = Registry.CurrentUser.CreateSubKey(s_RegistryPath + "\\Edit with WelnoTix\\command");
+            editCmdKey.SetValue("", "\"" + s_ApplicationPath + "\" -edit \"%1\"");
             editCmdKey.Close();
 
             RegistryKey editIconKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath + "\\Edit with WelnoTix", true);
             editIconKey.SetValue("Icon", s_IconPath);
             editIconKey.Close();
 
-            RegistryKey shareCmdKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath + "\\Share with WelnoTix\\command", true);
-            shareCmdKey.SetValue("", s_ApplicationPath + " -share");
+            RegistryKey shareCmdKey = Registry.CurrentUser.CreateSubKey(s_RegistryPath + "\\Share with WelnoTix\\command");
+            shareCmdKey.SetValue("", "\"" + s_ApplicationPath + "\" -share \"%1\"");
             shareCmdKey.Close();
 
             RegistryKey shareIconKey = Registry.CurrentUser.OpenSubKey(s_RegistryPath + "\\Share with WelnoTix", true);
@@ -281,8 +280,8 @@ namespace WelnoTix.Base
             else
                 regKey.Close();
 
-            RegistryKey addCmdKey = Registry.CurrentUser.OpenSubKey(s_FolderRegistryPath + "\\Add To WelnoTix\\command", true);
-            addCmdKey.SetValue("", s_ApplicationPath + " -add");
+            RegistryKey addCmdKey = Registry.CurrentUser.CreateSubKey(s_FolderRegistryPath + "\\Add To WelnoTix\\command");
+            addCmdKey.SetValue("", "\"" + s_ApplicationPath + "\" -add \"%1\"");
             addCmdKey.Close();
 
             RegistryKey addIconKey = Registry.CurrentUser.OpenSubKey(s_FolderRegistryPath + "\\Add To WelnoTix", true);
