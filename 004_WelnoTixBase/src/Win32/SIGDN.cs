@@ -18,7 +18,7 @@ namespace WelnoTix.Base.Win32
         /// <summary>
         /// SIGDN_PARENTRELATIVEFORADDRESSBAR
         /// </summary>
-        PARENTRELATIVEFORADDRESSBAR = 0x8001c001,
+        PARENTRELATIVEFORADDRESSBAR = 0x8007c001,
 
         /// <summary>
         /// SIGDN_DESKTOPABSOLUTEPARSING
