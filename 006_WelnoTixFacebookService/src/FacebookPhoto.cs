@@ -212,16 +212,25 @@ namespace WelnoTix.FacebookService
 				totalLength = (int)response.ContentLength;
 				startPos = 0;
 				bytesRead = 0;
-				// Relies on ContentLength being present. A value of -1 makes this allocation
-				// throw.
-				buffer = new byte[totalLength];
+				// Without a ContentLength (-1) the whole body is read to its end.
+				buffer = new byte[Math.Max(totalLength, 0)];
 				Stream responseStream = response.GetResponseStream();
+				if (totalLength < 0)
+				{
+					MemoryStream body = new MemoryStream();
+					responseStream.CopyTo(body);
+					buffer = body.ToArray();
+				}
 				bytesRead = 0;
 				while (startPos < totalLength)
 				{
-					// A read that returns 0 before totalLength is reached keeps this loop spinning
-					// forever.
+					// A read that returns 0 before totalLength is reached means the body ended
+					// early.
 					bytesRead = responseStream.Read(buffer, startPos, totalLength - startPos);
+					if (bytesRead == 0)
+					{
+						throw new EndOfStreamException();
+					}
 					startPos += bytesRead;
 				}
 				
@@ -253,18 +262,30 @@ namespace WelnoTix.FacebookService
 				int startPos = 0;
 				remainingLength = 0;
 				bytesRead = 0;
-				byte[] buffer = new byte[totalLength];
+				byte[] buffer = new byte[Math.Max(totalLength, 0)];
 				this.s_ActionVerb = "Downloading";
 				this.DownloadStartTime = DateTime.UtcNow;
 				this.DownloadSize = totalLength;
 				this.DownloadAmount = 0;
 				Stream responseStream = response.GetResponseStream();
+				if (totalLength < 0)
+				{
+					MemoryStream body = new MemoryStream();
+					responseStream.CopyTo(body);
+					buffer = body.ToArray();
+					this.DownloadSize = buffer.Length;
+					this.DownloadAmount = buffer.Length;
+				}
 				while (startPos < totalLength)
 				{
 					remainingLength = totalLength - startPos;
 					// Reads in 1024-byte chunks so DownloadAmount moves forward in small steps for
 					// progress display.
 					bytesRead = responseStream.Read(buffer, startPos, (remainingLength > 1024) ? 1024 : remainingLength);
+					if (bytesRead == 0)
+					{
+						throw new EndOfStreamException();
+					}
 					startPos += bytesRead;
 					this.DownloadAmount = startPos;
 				}
