@@ -417,6 +417,12 @@ namespace WelnoTix.FileBrowser
                     this.BeginUploadPhoto(photo, m_OpenedPhoto.LocalCopyFullPath);
                     return;
                 }
+                else
+                {
+                    // Nothing to save to yet, stay in save mode
+                    this.b_SaveMode = true;
+                    return;
+                }
             }
             else
             {
