@@ -350,8 +350,9 @@ namespace WelnoTix.FileBrowser
 
         SetActionComplete();
       }
-      catch
+      catch (Exception ex)
       {
+        WelnoTixConfig.Instance.LogError(ex);
         SetActionComplete();
       }
     }
