@@ -303,8 +303,7 @@ namespace WelnoTix.FlickrService
             // other path does not match.
             if (e.Uri.AbsoluteUri == "https://www.flickr.com/services/auth/" || e.Uri.AbsoluteUri == "http://www.flickr.com/services/auth/")
             {
-                RequestToken();
-                b_Connected = true;
+                b_Connected = !String.IsNullOrEmpty(RequestToken());
 
                 if (m_LoginWnd != null)
                 {
