@@ -173,6 +173,8 @@ namespace WelnoTix.FlickrService
 		
 		private void GetPhoto(Object state)
 		{
+            try
+            {
             String fullpath = LocalCopyFullPath;
 			HttpWebRequest req = (HttpWebRequest)WebRequest.Create(s_Link);
             // Timeout is in milliseconds, which is 250 seconds.
@@ -208,6 +210,11 @@ namespace WelnoTix.FlickrService
 			}
             SetActionComplete();
             resp.Close();
+            }
+            catch (Exception e)
+            {
+                WelnoTixConfig.Instance.LogError(e);
+            }
         }
 
 
@@ -220,9 +227,9 @@ namespace WelnoTix.FlickrService
             try
             {
                 FlickrConnector m_Connector = Owner as FlickrConnector;
-                var fullpath = LocalCopyFullPath;
+                var fullpath = (state as String) ?? LocalCopyFullPath;
                 String title = Path.GetFileNameWithoutExtension(fullpath);
-                String url = "http://api.flickr.com/services/upload/";
+                String url = "https://api.flickr.com/services/upload/";
                 String boundary = "FLICKR_MIME_" + DateTime.Now.ToString("yyyyMMddhhmmss", DateTimeFormatInfo.InvariantInfo);
 
                 // The signature is the secret followed by each key and its value in sorted key
