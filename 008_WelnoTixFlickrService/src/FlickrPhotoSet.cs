@@ -315,13 +315,14 @@ namespace WelnoTix.FlickrService
                 // has no body.
                 request.Method = "POST";
 
-                WebResponse httpResponse = request.GetResponse();
-                Stream responseStream = httpResponse.GetResponseStream();
-
-                XmlDocument xDoc = new XmlDocument();
-                xDoc.Load(responseStream);
-                XmlElement rspEl = xDoc.GetElementsByTagName("rsp")[0] as XmlElement;
-                string stat = rspEl.GetAttribute("stat");
+                using (WebResponse httpResponse = request.GetResponse())
+                using (Stream responseStream = httpResponse.GetResponseStream())
+                {
+                    XmlDocument xDoc = new XmlDocument();
+                    xDoc.Load(responseStream);
+                    XmlElement rspEl = xDoc.GetElementsByTagName("rsp")[0] as XmlElement;
+                    string stat = rspEl.GetAttribute("stat");
+                }
             }
             catch (Exception ex)
             {
