@@ -50,7 +50,7 @@ namespace WelnoTix.FlickrService
     [Serializable(), XmlRoot("rsp")]
     public class RespPhotoSizes
     {
-        [XmlArray("sizes"), XmlArrayItem("size ", typeof(Size))]
+        [XmlArray("sizes"), XmlArrayItem("size", typeof(Size))]
         public Size[] pSizes { get; set; }
     }
 
