@@ -34,10 +34,10 @@ namespace WelnoTix.GoogleImageSearchService
             if (!Directory.Exists(ThumbnailFullPath))            
                 Directory.CreateDirectory(ThumbnailFullPath);
 
-            // The term is appended raw and escaped only once the request is built.
+            // The term is escaped as a query value before it is appended.
             // SetSearchParameters appends to this same string, so it must be called before
             // RefreshChildren, and calling it twice adds the parameters twice.
-            s_SearchUrl += searchTerm;
+            s_SearchUrl += Uri.EscapeDataString(searchTerm);
         }
 
         public override IPhoto AddPhoto(string url, string name)
@@ -109,9 +109,8 @@ namespace WelnoTix.GoogleImageSearchService
             if (start > 0)
                 requestUrl = s_SearchUrl + "&start=" + start;
 
-            // EscapeUriString escapes spaces in the term but leaves '&' and '=' alone, so a term
-            // containing them changes the query.
-            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(Uri.EscapeUriString(requestUrl));
+            // The term was escaped when it was appended, so the URL is used as it stands.
+            HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(requestUrl);
             request.Method = "GET";           
            
             WebResponse response = request.GetResponse();
