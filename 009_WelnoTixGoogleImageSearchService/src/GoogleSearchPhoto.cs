@@ -210,7 +210,7 @@ namespace WelnoTix.GoogleImageSearchService
                 byte[] buffer = null;
 
                 //Nothing to download if the server reports no content
-                if (contentLength < 1)
+                if (contentLength == 0)
                     return;  
                 
                 buffer = new byte[1024]; 
@@ -221,10 +221,10 @@ namespace WelnoTix.GoogleImageSearchService
                 Stream responsestream = response.GetResponseStream();
                 
                 //Continue reading data until we have read everything
-                while (amountDownloaded < contentLength)
+                while (contentLength < 0 || amountDownloaded < contentLength)
                 {
                     int toRead = contentLength - amountDownloaded;
-                    if (toRead > buffer.Length)
+                    if (contentLength < 0 || toRead > buffer.Length)
                         toRead = buffer.Length;
                     int bytesRead = responsestream.Read(buffer, 0, toRead);
                     if (bytesRead <= 0)
