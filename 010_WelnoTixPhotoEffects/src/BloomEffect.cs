@@ -88,6 +88,7 @@ namespace WelnoTix.PhotoEffects {
 			shaderEffect.BaseSaturation = this.d_BaseSaturation;
 			shaderEffect.BloomIntensity = this.d_BloomIntensity;
 			shaderEffect.BloomSaturation = this.d_BloomSaturation;
+			this.RenderWithShader( dest );
 		}
 
 		#region Fields
