@@ -99,7 +99,9 @@ namespace WelnoTix.PhotoEffects
                 return;
             }
             H /= 60.0;
-            // Hue 360 would give sector 6, which the default case handles like sector 5.
+            // Hue 360 would give sector 6, so it wraps round to sector 0.
+            if (H >= 6.0)
+                H -= 6.0;
             int i = (int)Math.Floor(H);
             double f = H - i;
             double _p = V * (1 - S);
