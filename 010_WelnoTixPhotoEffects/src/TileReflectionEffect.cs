@@ -118,8 +118,8 @@ namespace WelnoTix.PhotoEffects
             float sa = (float)Math.Sin(f_Angle * Math.PI / 180.0);
             float ca = (float)Math.Cos(Angle * Math.PI / 180.0);
             // Sets the tangent period: curvature 5 gives period 0.628 pixels; a curvature of
-            // exactly zero makes this infinite.
-            float _s = 3.1415926f / f_Curvature;
+            // exactly zero leaves the image unwarped.
+            float _s = f_Curvature == 0 ? 0f : 3.1415926f / f_Curvature;
             float _as = f_TileSize;
 
             // Squares the tile size and scales down, so 100 becomes a warp amplitude of 1000.
