@@ -80,6 +80,18 @@ namespace WelnoTix.PicasaWAService
             }
         }
 
+        private static byte[] ReadToEnd(Stream stream)
+        {
+            using (MemoryStream ms = new MemoryStream())
+            {
+                byte[] buffer = new byte[8192];
+                int n;
+                while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
+                    ms.Write(buffer, 0, n);
+                return ms.ToArray();
+            }
+        }
+
 
         public override void LoadMetaData()
         {
@@ -102,9 +114,13 @@ namespace WelnoTix.PicasaWAService
             //Get the bytes contained in the response
             int tot_bytesToRead = (int)response.ContentLength;
             int read_bytes = 0;
-            Byte[] bytes = new Byte[tot_bytesToRead];
+            Byte[] bytes = new Byte[Math.Max(tot_bytesToRead, 0)];
 
             Stream outputStream = response.GetResponseStream();
+            if (tot_bytesToRead < 0)
+            {
+                bytes = ReadToEnd(outputStream);
+            }
             while (read_bytes < tot_bytesToRead)
             {
                 int nbr = outputStream.Read(bytes, read_bytes, tot_bytesToRead - read_bytes);
@@ -122,6 +138,8 @@ namespace WelnoTix.PicasaWAService
 
         private void GetPhoto(object state)
         {
+            try
+            {
             EnsurePhotoIDIsFileName();
             string path = LocalCopyFullPath;
 
@@ -135,12 +153,18 @@ namespace WelnoTix.PicasaWAService
             int total_bytesToRead = (int)newResponse.ContentLength;
             int read_bytes = 0;
             int bytesNeeded = 0;
-            byte[] bytes = new Byte[total_bytesToRead];
+            byte[] bytes = new Byte[Math.Max(total_bytesToRead, 0)];
             DownloadStartTime = DateTime.UtcNow;
             DownloadSize = total_bytesToRead;
             DownloadAmount = 0;
 
             Stream outputStream = newResponse.GetResponseStream();
+            if (total_bytesToRead < 0)
+            {
+                bytes = ReadToEnd(outputStream);
+                DownloadSize = bytes.Length;
+                DownloadAmount = bytes.Length;
+            }
             while (read_bytes < total_bytesToRead)
             {
                 bytesNeeded = total_bytesToRead - read_bytes;
@@ -161,6 +185,11 @@ namespace WelnoTix.PicasaWAService
             }
             SetActionComplete();
             newResponse.Close();
+            }
+            catch (Exception e)
+            {
+                WelnoTixConfig.Instance.LogError(e);
+            }
         }
 
 
@@ -215,7 +244,7 @@ namespace WelnoTix.PicasaWAService
 
                 // upload to this url for new image uploads:
                 // create url, don't use album's link because it is only valid after posting
-                string uploadUrl = "http://picasaweb.google.com/data/feed/api/user/" + p_object.UserName + "/albumid/" + p_album.AlbumID;
+                string uploadUrl = "https://picasaweb.google.com/data/feed/api/user/" + p_object.UserName + "/albumid/" + p_album.AlbumID;
 
                 MultipartRequest request = new MultipartRequest(p_object, uploadUrl);
                 MemoryStream memStream = null;
