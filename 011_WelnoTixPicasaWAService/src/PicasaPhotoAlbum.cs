@@ -83,6 +83,8 @@ namespace WelnoTix.PicasaWAService
         
         public void GetAlbums(object state)
         {
+            try
+            {
             PicasaConnector p_object = Owner as PicasaConnector;
             string contactId = "";
             if (Parent is PicasaContact)
@@ -93,7 +95,7 @@ namespace WelnoTix.PicasaWAService
             {
                 contactId = p_object.CurrentUser;
             }
-            string p_url = "http://picasaweb.google.com/data/feed/api/user/" + contactId + "/albumid/" + s_AlbumID + "?kind=photo";
+            string p_url = "https://picasaweb.google.com/data/feed/api/user/" + contactId + "/albumid/" + s_AlbumID + "?kind=photo";
             if (!string.IsNullOrEmpty(p_object.AccessToken))
             {
                 p_url += "&authkey=" + p_object.AccessToken;
@@ -139,6 +141,8 @@ namespace WelnoTix.PicasaWAService
             {
                 this.ListPhotosCompleted(listPics);
             }
+            }
+            catch (Exception ex) { WelnoTixConfig.Instance.LogError(ex); }
 
         }
 
@@ -230,7 +234,7 @@ namespace WelnoTix.PicasaWAService
             access = "public";
 
 
-            string url = "http://picasaweb.google.com/data/feed/api/user/" + p_object.UserName;
+            string url = "https://picasaweb.google.com/data/feed/api/user/" + p_object.UserName;
             
             StringWriter stringWriter = new StringWriter();
             XmlTextWriter xml = new XmlTextWriter(stringWriter);
