@@ -651,6 +651,9 @@ namespace WelnoTix.Printing
         {
             IWelnoTixHost host = UIUtils.FindParentOfType<Window>(this) as IWelnoTixHost;
             host.HideActivityProgress();
+            PrintTemplate tmpl = sender as PrintTemplate;
+            if (tmpl == null || tmpl != m_PrintTmpl || tmpl.PrintTemplateXaml == null)
+                return;
             System.IO.FileStream fs = System.IO.File.OpenRead(m_PrintTmpl.PrintTemplateXaml);
             Grid grid = XamlReader.Load(fs) as Grid;
             fs.Close();
@@ -694,7 +697,7 @@ namespace WelnoTix.Printing
         /// </summary>
         private void slider_Color_ValueChanged(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e)
         {
-            if (m_PrintTmpl == null)
+            if (m_PrintTmpl == null || m_PrintTmpl.PrintableGrid == null)
                 return;
 
             if (m_PrintTmpl.PrintableGrid.Name.Contains("ContactSheet"))
