@@ -70,6 +70,7 @@ namespace WelnoTix.UIControls
                     // track even when the selected brush is radial.
                     m_GradientPreviewBrush = new LinearGradientBrush(gs.GradientStops);
                     m_OperatingBrush = gs;
+                    SetValue(SelectedBrushProperty, gs);
                 }
 
                 if (m_OperatingBrush is RadialGradientBrush)
@@ -79,6 +80,7 @@ namespace WelnoTix.UIControls
                     btnGradientSwitch.IsChecked = true;
                     tBtnRadial.IsChecked = true;
                     m_OperatingBrush = gs;
+                    SetValue(SelectedBrushProperty, gs);
                     m_GradientPreviewBrush = new LinearGradientBrush(gs.GradientStops);
                 }
 
@@ -100,8 +102,11 @@ namespace WelnoTix.UIControls
                     // gradientPreview shows only the stop layout.
                     testRect.Background = m_OperatingBrush;
                     // Set the first slider as the selected and select it
-                    m_SelectedStop = gradientCanvas.Children[0] as Rectangle;
-                    selectRect();
+                    if (gradientCanvas.Children.Count > 0)
+                    {
+                        m_SelectedStop = gradientCanvas.Children[0] as Rectangle;
+                        selectRect();
+                    }
                 }
 
                 // Every assignment raises ColorChanged, including switches between brush types and
