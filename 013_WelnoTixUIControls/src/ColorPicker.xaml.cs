@@ -118,7 +118,16 @@ namespace WelnoTix.UIControls
         {
             ColorPicker colorPicker = d as ColorPicker;
 
-            //for now, nothing....
+            if (colorPicker != null)
+            {
+                colorPicker.m_SelectodBrush = e.NewValue as Brush;
+                SolidColorBrush solidBrush = e.NewValue as SolidColorBrush;
+                if (solidBrush != null)
+                {
+                    colorPicker.rectColor.Fill = new SolidColorBrush(solidBrush.Color);
+                    colorPicker.SelectedColor = solidBrush.Color;
+                }
+            }
         }
 
         /// <summary>
@@ -126,10 +135,10 @@ namespace WelnoTix.UIControls
         /// </summary>
         public Brush SelectedColorBrush
         {
-            get { return m_SelectodBrush; }
+            get { return (Brush)this.GetValue(SelectedBrushProperty); }
             set
             {
-                m_SelectodBrush = value;
+                this.SetValue(SelectedBrushProperty, value);
             }
         }
 
@@ -195,6 +204,7 @@ namespace WelnoTix.UIControls
                     {
                         //Apply Brush to ColorPreview 
                         m_SelectodBrush = new SolidColorBrush(this.SelectedColor);
+                        this.SetCurrentValue(SelectedBrushProperty, m_SelectodBrush);
 
                         this.rectColor.Fill = m_SelectodBrush;
 
