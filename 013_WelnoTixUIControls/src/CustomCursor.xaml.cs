@@ -85,7 +85,7 @@ namespace WelnoTix.UIControls
                 LipStickCursor.Visibility = System.Windows.Visibility.Collapsed;
                 PowdererCursor.Visibility = System.Windows.Visibility.Collapsed;
 
-                string toolMode = value;
+                string toolMode = value ?? string.Empty;
 
                 //mode convert to ui element name
                 toolMode = toolMode.ToLowerInvariant();
