@@ -301,9 +301,9 @@ namespace WelnoTix.UIControls
             UserControl.CaptureMouse(); // Capture the mouse
             b_canMove = true; // Let the grid to move
             PreviousMargine = UserControl.Margin; // Save the current margine to calculate a relative margine
-            // The start point is taken relative to m_ParentGrid, but MouseMove uses this.Parent.
-            // The offset is only consistent when both refer to the same element.
-            MoveBeginPos = e.GetPosition(m_ParentGrid); // Save the mouse begining coordinates
+            // The start point is taken relative to this.Parent, the same element MouseMove uses,
+            // so the offset is consistent.
+            MoveBeginPos = e.GetPosition(this.Parent as UIElement); // Save the mouse begining coordinates
         }
         private void UserControl_MouseMove(object sender, MouseEventArgs e)
         {
@@ -321,6 +321,7 @@ namespace WelnoTix.UIControls
                     // the top and left. No right or bottom limit applies here.
                     Canvas.SetTop(this, Math.Max(8, Canvas.GetTop(this) + y));
                     Canvas.SetLeft(this, Math.Max(8, Canvas.GetLeft(this) + x));
+                    MoveBeginPos = NewPos;
                 }
                 else if (this.Parent is Grid)
                 {
