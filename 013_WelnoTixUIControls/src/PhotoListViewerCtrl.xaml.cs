@@ -184,7 +184,7 @@ namespace WelnoTix.UIControls
             int SelectedFileIndex = selectedIndex;
             m_OpenFileDlg.Title = "Select a Photo";
 
-            if (SelectedFileIndex >= 0)
+            if (SelectedFileIndex >= 0 && SelectedFileIndex < m_Images.Count)
             {
                 if (m_OpenFileDlg.ShowDialog().Value)
                 {
@@ -209,7 +209,7 @@ namespace WelnoTix.UIControls
             if (m_Images.Count > 1 && selectedIndex >= 0 && selectedIndex < FilmStrip.Items.Count && selectedIndex < m_Images.Count)
             {
                 string filename = Path.GetFileName(FilmStrip.Items[selectedIndex].ToString());
-                if (File.Exists(Path.Combine(workingPath, filename)))
+                if (File.Exists(FilmStrip.Items[selectedIndex].ToString()) || File.Exists(Path.Combine(workingPath, filename)))
                 {
                     m_Images.RemoveAt(selectedIndex);
                     ShowPhotos();
