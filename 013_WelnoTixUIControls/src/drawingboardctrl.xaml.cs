@@ -864,7 +864,7 @@ namespace WelnoTix.UIControls
         public void FillSurface(BitmapSource bs)
         {
             // Same-size sources are copied into the existing buffer. Others replace the surface,
-            // but ImageSurface.Source is not updated here.
+            // and ImageSurface.Source is pointed at the new bitmap.
             if (m_Surface.PixelHeight == bs.PixelHeight
 			    && m_Surface.PixelWidth == bs.PixelWidth)
             {
@@ -873,7 +873,10 @@ namespace WelnoTix.UIControls
             }
             else
             {
+                PixBitmap oldSurface = m_Surface;
                 m_Surface = PixBitmap.Create(bs);
+                oldSurface.Dispose();
+                ImageSurface.Source = m_Surface.BmpSource;
             }
         }
 
