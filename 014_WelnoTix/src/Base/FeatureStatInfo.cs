@@ -40,6 +40,7 @@ namespace WelnoTix.Base
                 bytes[count++] = byte.Parse(str);
             }
             i_TopicNo = System.BitConverter.ToUInt32(bytes, 0);
+            s_TopicID = topicID;
         }
 
         internal FeatureStatInfo(uint TopicNo)
