@@ -84,6 +84,20 @@ namespace WelnoTix.Tests
             Assert.Equal(!apprelPresent, File.Exists(installPath + "Amazifier_1.0.0.0.APPREL"));
         }
 
+        [Fact]
+        public void Update_WhoseDownloadCantBeMovedIn_PutsTheCurrentVersionBack()
+        {
+            string home;
+            string installPath = Installation.LayOut(out home, "-update", "1.1.0.0");
+            Directory.Delete(installPath + "Download", true);
+
+            Installation.Run(home, "mono", "WelnoTix.Updater.exe -update");
+
+            Assert.Equal("1.0.0.0", File.ReadAllText(Path.Combine(installPath, "Current Version", "version.txt")));
+            Assert.False(Directory.Exists(installPath + "Old Version"));
+            Assert.Equal("1.0.0.0", Installation.RegValue(home, INSTALLATION, "InstalledVersion"));
+        }
+
         [Theory]
         [InlineData("client", true)]
         [InlineData("full", false)]

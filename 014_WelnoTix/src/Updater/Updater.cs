@@ -88,13 +88,16 @@ namespace WelnoTix.Updater
                 }
             }
 
-            // If this move fails nothing has changed yet. If the next one fails, "Current Version"
-            // no longer exists and the app will not restart until the folders are put back.
+            // If this move fails nothing has changed yet. If the next one fails, the old folder is
+            // moved back to "Current Version" so the app can still restart.
             if (!MoveDir(currVersionPath, oldVersionPath))
                 return;
 
             if (!MoveDir(newVersionPath, currVersionPath))
+            {
+                MoveDir(oldVersionPath, currVersionPath);
                 return;
+            }
 
             //Fully installed now
             try
@@ -148,34 +151,36 @@ namespace WelnoTix.Updater
         }
 
         /// <summary>
-        /// An empty or null dest means delete src instead of moving it. Returns false on any
-        /// failure other than one IOException; an error in the retry after that IOException
-        /// propagates to the caller.
+        /// An empty or null dest means delete src instead of moving it. After an IOException the
+        /// move or delete is retried once; returns false when it still fails.
         /// </summary>
         private bool MoveDir(string src, string dest)
         {
             try
             {
-                if (dest == null || dest == "")
+                try
                 {
-                    Directory.Delete(src, true);
+                    if (dest == null || dest == "")
+                    {
+                        Directory.Delete(src, true);
+                    }
+                    else
+                    {
+                        Directory.Move(src, dest);
+                    }
                 }
-                else
+                catch (IOException)
                 {
-                    Directory.Move(src, dest);
-                }
-            }
-            catch (IOException)
-            {
-                //try deleting the read-only flag that is set only on the new version
-                UnsetReadOnlyDir(src);
-                if (dest == null || dest == "")
-                {
-                    Directory.Delete(src, true);
-                }
-                else
-                {
-                    Directory.Move(src, dest);
+                    //try deleting the read-only flag that is set only on the new version
+                    UnsetReadOnlyDir(src);
+                    if (dest == null || dest == "")
+                    {
+                        Directory.Delete(src, true);
+                    }
+                    else
+                    {
+                        Directory.Move(src, dest);
+                    }
                 }
             }
             catch (Exception)
