@@ -228,7 +228,7 @@ namespace Amazifier
 
             // Reset the zoom before fitting so the new frame is sized from the minimum ratio
             // rather than the previous zoom.
-            ZoomScale = MinZoomRatio;
+            ZoomScale = Math.Max(MinZoomRatio, .01);
             SizeImageToWindow(true);
 
             HelpDisplay.SetHelpTopic("4.8.0.0");
