@@ -64,7 +64,7 @@ namespace WelnoTix.PicasaWAService
             try
             {
                 PicasaConnector p_object = Owner as PicasaConnector;
-                string p_url = "http://picasaweb.google.com/data/feed/api/user/" + p_object.CurrentUser + "?kind=album";
+                string p_url = "https://picasaweb.google.com/data/feed/api/user/" + p_object.CurrentUser + "?kind=album";
 
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(p_url);
                 if (p_object.AccessToken != null)
