@@ -1050,7 +1050,7 @@ namespace WelnoTix.FileBrowser
 
                 if (p.Parent is FacebookAlbumFolder)
                 {
-                    // PHF-6 : Refresh the parent container...to see the changes right away
+                    // Refresh the parent container...to see the changes right away
                     p.Parent.RefreshChildContainers(true);
                 }
             }

@@ -98,7 +98,7 @@ namespace WelnoTix.PhotoEffects
 
 		private unsafe void MemSetZero(int* loc, int len)
 		{
-			MemSet(loc, len, (int)0);
+			MemSet(loc, len, 0);
 		}
 
 		private unsafe void MemSet(int* loc, int len, int val)
