@@ -84,10 +84,7 @@ namespace WelnoTix.PicasaWAService
         {
             using (MemoryStream ms = new MemoryStream())
             {
-                byte[] buffer = new byte[8192];
-                int n;
-                while ((n = stream.Read(buffer, 0, buffer.Length)) > 0)
-                    ms.Write(buffer, 0, n);
+                stream.CopyTo(ms);
                 return ms.ToArray();
             }
         }
