@@ -521,7 +521,7 @@ namespace Amazifier
         {
             RSAPubkey pkey = null;
             HttpWebRequest req = (HttpWebRequest)HttpWebRequest.Create(
-                "http://updates.example/AppScripts/getrelkey.aspx");
+                "https://updates.example/AppScripts/getrelkey.aspx");
             req.Headers.Add("APP_NAME", "Amazifier");
             WebResponse resp = req.GetResponse();
             if (resp.ContentType.Contains("application/file"))
@@ -773,7 +773,7 @@ namespace Amazifier
                                 UInt64 num = BitConverter.ToUInt64(pk, 0);
                                 pkkey = num.ToString("x");
                             }
-                            if (!(pkey != pkkey || vers != vsn))
+                            if (!(pkey != pkkey || vers != vsn || sum != Utils.CalculateCheckSum(localPath).ToString()))
                                 continue;
                             return false;
                         }
@@ -795,6 +795,12 @@ namespace Amazifier
                     }
                 }
             }
+            // A newer updater is downloaded beside the files and run later, so it is checked too.
+            String updaterPath = downloadFolder + "WelnoTix.Updater.exe";
+            nodes = appRelDoc.GetElementsByTagName("UPDATER_FILE");
+            if (File.Exists(updaterPath) && (nodes.Count != 1 ||
+                (nodes[0] as XmlElement).GetAttribute("chksum") != Utils.CalculateCheckSum(updaterPath).ToString()))
+                return false;
             return true;
         }
 
