@@ -142,7 +142,7 @@ namespace Amazifier
             if (m_Host == null)
                 m_Host = this.GetHost() as IAmazifierHost;
 
-            string url = "http://dyn.photoworks.example/appscripts/setpwd.aspx";
+            string url = "https://dyn.photoworks.example/appscripts/setpwd.aspx";
 
             if (string.IsNullOrEmpty(tbOldPwd.Password) || string.IsNullOrEmpty(tbNewPwd.Password))
             {
