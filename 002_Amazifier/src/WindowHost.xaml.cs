@@ -346,7 +346,7 @@ namespace Amazifier
         {
             if (e.ClickCount == 2 && e.ChangedButton == System.Windows.Input.MouseButton.Left)
             {
-                this.CloseWindow();
+                this.Close();
             }
             else
             {
@@ -365,7 +365,7 @@ namespace Amazifier
 
         private void WndCloseBtn_Click(object sender, RoutedEventArgs e)
         {
-            this.CloseWindow();
+            this.Close();
         }
 
 
