@@ -1002,10 +1002,9 @@ namespace Amazifier
         {
             double val = ExposureSaturationSlider.Value;
 
-            // The desaturating side maps -100..0 onto 0..1. The positive side divides by
-            // d_OptimalZoomBorderSize instead of 100.
+            // The desaturating side maps -100..0 onto 0..1, and the positive side 0..100 onto 1..2.
             if (val < 0) val = val / 100 + 1;
-            else if (val >= 0) val = val / d_OptimalZoomBorderSize + 1;
+            else if (val >= 0) val = val / 100 + 1;
 
             m_ExposureHSBEffect.Saturation = val;
             if (ExposureControlPanel.Visibility == Visibility.Visible)
