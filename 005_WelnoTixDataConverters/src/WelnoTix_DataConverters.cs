@@ -216,8 +216,9 @@ namespace WelnoTix.DataConverters {
                 if (strPath.StartsWith("http")) {
                     try {
                         // The URL is cached as soon as the BitmapImage is created; the download
-                        // itself completes later inside the BitmapImage.
-                        BitmapImage image = new BitmapImage(new Uri(strPath), new RequestCachePolicy(RequestCacheLevel.CacheIfAvailable));
+                        // itself completes later inside the BitmapImage, from the URL as given,
+                        // since a server's paths may differ in case.
+                        BitmapImage image = new BitmapImage(new Uri((string)value), new RequestCachePolicy(RequestCacheLevel.CacheIfAvailable));
                         lock (_Cache) {
                             _Cache.Add(strPath, image);
                         }
@@ -517,10 +518,10 @@ namespace WelnoTix.DataConverters {
             if (value is bool) {
                 bool val = (bool)value;
                 if (val) {
-                    return Stretch.Uniform;
+                    return Stretch.Fill;
                 }
                 else {
-                    return Stretch.Fill;
+                    return Stretch.Uniform;
                 }
             }
             else {
