@@ -313,8 +313,8 @@ namespace WelnoTix.FacebookService
 		
 		
 		/// <summary>
-		/// state is a bool that picks the feed (true) or the album (false). Anything else,
-		/// including a path string, counts as false.
+		/// state is a bool that picks the feed (true) or the album (false), or the path of the file
+		/// to upload to the album; anything else uploads the local copy to the album.
 		/// </summary>
 		private void UploadPhoto(object state)
 		{
@@ -340,7 +340,7 @@ namespace WelnoTix.FacebookService
 					publish = (bool)state;
 				}
 				
-				string fullPath = this.LocalCopyFullPath;
+				string fullPath = (state as string) ?? this.LocalCopyFullPath;
 				FacebookConnector owner;
 				owner = this.Owner as FacebookConnector;
 
@@ -449,10 +449,11 @@ namespace WelnoTix.FacebookService
 				this.s_PhotoID = result.id;
 				response.Close();
 
-				// Moves the cached file from the old id name to the new one. When the ids are the
-				// same, the delete removes the only copy.
+				// Moves the cached file from the old id name to the new one; a file given by path
+				// is copied and kept. When the ids are the same, the delete removes the only copy.
 				File.Copy(fullPath, this.LocalCopyFullPath, true);
-				File.Delete(fullPath);
+				if (!(state is string))
+					File.Delete(fullPath);
 				this.SetActionComplete();
 			}
 			catch (Exception ex)
