@@ -220,6 +220,8 @@ namespace WelnoTix.FlickrService
 
             foreach (PhotoSet p in result.sets)
             {
+                // The reply lists the signed-in user's sets, so the link is built with that user.
+                p.OwnerId = (this.Owner as FlickrConnector).CurrentUser;
                 FlickrPhotoSet client = new FlickrPhotoSet(p.Id, p.Title, p.Url, this);
                 lock (lst_ChildContainers)
                 {
