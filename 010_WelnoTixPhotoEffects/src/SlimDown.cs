@@ -175,6 +175,7 @@ namespace WelnoTix.PhotoEffects
 			int radius = GetMaxRadius();
             if (radius < 10)
 				return;
+            CalcAlphaParams(radius);
 
             d_Width = radius * 2;
             d_Height = radius * 2;
