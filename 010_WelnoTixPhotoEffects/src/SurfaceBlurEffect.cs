@@ -92,18 +92,19 @@ namespace WelnoTix.PhotoEffects
             ColorBgra* src = (ColorBgra*)(m_Original.Buffer.ToPointer());
             ColorBgra* dst = (ColorBgra*)(dest.Buffer.ToPointer());
 
+            // The column sums are sized to the kernel length and hold one vertical sum for each
+            // horizontal tap. They are taken once, since stack space is freed only when Render
+            // returns, and each row zeroes them again.
+            long* sb_a = stackalloc long[rlength];
+            long* sb_b = stackalloc long[rlength];
+
+            long* sr_a = stackalloc long[rlength];
+            long* sr_b = stackalloc long[rlength];
+            long* sr_g = stackalloc long[rlength];
+            long* sr_r = stackalloc long[rlength];
+
             for (int j = roiX; j < roiWidth; ++j)
             {
-                // The column sums are sized to the kernel length and hold one vertical sum for
-                // each horizontal tap.
-                long* sb_a = stackalloc long[rlength];
-                long* sb_b = stackalloc long[rlength];
-
-                long* sr_a = stackalloc long[rlength];
-                long* sr_b = stackalloc long[rlength];
-                long* sr_g = stackalloc long[rlength];
-                long* sr_r = stackalloc long[rlength];
-
                 long _a = 0;
                 long _b = 0;
 
