@@ -309,9 +309,9 @@ namespace WelnoTix.Printing
                     if (photos.Contains(photo))
                         photos.Remove(photo);
                 }
-                // The same PrintableGrid is placed on each new page. A WPF element can have only
-                // one visual parent, so it is removed from the previous FixedPage before
-                // CreateFixedPage adds it again.
+                // The same PrintableGrid may be placed on each new page. A WPF element can have
+                // only one visual parent, so it is removed from the FixedPage that last held it
+                // before CreateFixedPage adds it again.
                 if (m_PrintTmpl.PrintableGrid.Parent != null)
                 {
                     FixedPage oldPage = m_PrintTmpl.PrintableGrid.Parent as FixedPage;
@@ -320,7 +320,16 @@ namespace WelnoTix.Printing
                 PageContent pageContent = CreateFixedPage(m_PrintTmpl.PrintableGrid, pageSize);
                 this.m_FixedDocument.Pages.Add(pageContent);
                 if(photos.Count>0 )
+                {
+                    // The template may fill the same grid for the next page, so this page keeps
+                    // a 300 dpi picture of it in the grid's place.
+                    FixedPage page = (FixedPage)m_PrintTmpl.PrintableGrid.Parent;
+                    RenderTargetBitmap pageImage = new RenderTargetBitmap((int)(page.Width * 300 / 96), (int)(page.Height * 300 / 96), 300, 300, PixelFormats.Pbgra32);
+                    pageImage.Render(page);
+                    page.Children.Clear();
+                    page.Children.Add(new Image { Source = pageImage, Width = page.Width, Height = page.Height });
                     m_AssignedPhotos = m_PrintTmpl.AssignPhotos(photos);
+                }
             }
         }
 
