@@ -86,6 +86,13 @@ namespace WelnoTix.UIControls.Adorners
 				case CursorType.SystemWait:
 					csr = System.Windows.Input.Cursors.Wait;
 					break;
+				case CursorType.SystemStylus:
+					csr = System.Windows.Input.Cursors.Pen;
+					break;
+				case CursorType.SystemEraser:
+					// WPF has no eraser among its standard cursors; the crosshair marks the spot.
+					csr = System.Windows.Input.Cursors.Cross;
+					break;
 				case CursorType.Size:
 					_currentCursor = pathSize;
 					_translate = pathSizeTranslate;
