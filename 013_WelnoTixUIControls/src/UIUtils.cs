@@ -137,12 +137,9 @@ namespace WelnoTix.UIControls
                 // mirrors along that axis.
                 ft.ScaleX = double.IsNaN(xs) ? -ft.ScaleX : xs;
                 ft.ScaleY = double.IsNaN(ys) ? -ft.ScaleY : ys;
-                ft.CenterX = cx;
-                ft.CenterY = cy;
 
-                // RenderTransformOrigin is relative (0 to 1) while CenterX and CenterY are in
-                // pixels, so the same cx and cy count twice. For example, 0.5 sets the origin to
-                // the middle plus a 0.5-pixel center.
+                // cx and cy are relative (0 to 1), so they set RenderTransformOrigin and the
+                // transform's own pixel center stays 0. For example, 0.5 scales about the middle.
                 uie.RenderTransformOrigin = new Point(cx, cy);
 
                 if (uie.RenderTransform == null)
@@ -175,8 +172,7 @@ namespace WelnoTix.UIControls
             {
                 ft.ScaleX = xs;
                 ft.ScaleY = ys;
-                ft.CenterX = cx;
-                ft.CenterY = cy;
+                uie.RenderTransformOrigin = new Point(cx, cy);
             }
         }
 
